@@ -1,0 +1,11 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+namespace DALRIRENRebirth.Extras
+{
+    struct SReplayFrame
+    {
+        public int Buttons;
+    }
+}
