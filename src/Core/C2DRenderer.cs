@@ -112,7 +112,7 @@ namespace DALRIREN.Core
             // a failure while already in that mode is rethrown to the caller.
             try
             {
-                renderTarget = new RenderTarget2D(CJPSCGame.Instance.GraphicsDevice, width, height, 2, CJPSCGame.Instance.GraphicsDevice.DisplayMode.Format);
+                renderTarget = new RenderTarget2D(CJPSCGame.Instance.GraphicsDevice, width, height, false, CJPSCGame.Instance.GraphicsDevice.DisplayMode.Format, DepthFormat.Depth24);
                 depthStencil = new DepthStencilBuffer(CJPSCGame.Instance.GraphicsDevice, width, height, DepthFormat.Depth24, renderTarget.MultiSampleType, renderTarget.MultiSampleQuality);
             }
             catch (Exception ex)

@@ -69,9 +69,9 @@ namespace DALRIREN.Core
             if( m_SaveComplete && m_LoadComplete )
                 return false;
 
-            // The game is only blocked while the cancel-confirmation prompt is up; a save or load
-            // running in the background is not blocking.
-            return ( !m_SaveComplete || !m_LoadComplete ) && ( m_State == EState.ConfirmCancel );
+            // The game is only blocked while the cancel-confirmation or error prompt is up; a save
+            // or load running in the background is not blocking.
+            return ( !m_SaveComplete || !m_LoadComplete ) && ( m_State == EState.ConfirmCancel || m_State == EState.ConfirmError );
         }
 
         public void BeginSave( )

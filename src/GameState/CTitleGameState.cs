@@ -591,8 +591,8 @@ namespace DALRIREN.GameState
         void PopulateOptions()
         {
             menuSystem.PushLayer(true);
-            menuSystem.AddOption(new CMenuItemVolume((int)CString.Options_Menu.MUSIC_VOLUME, 0, (int)CString.TT_Help_Menu.Music_Volume));
-            menuSystem.AddOption(new CMenuItemVolume((int)CString.Options_Menu.SOUND_VOLUME, 1, (int)CString.TT_Help_Menu.Sound_Volume));
+            menuSystem.AddOption(new CMenuItemVolume((int)CString.Options_Menu.MUSIC_VOLUME, 1, (int)CString.TT_Help_Menu.Music_Volume));
+            menuSystem.AddOption(new CMenuItemVolume((int)CString.Options_Menu.SOUND_VOLUME, 0, (int)CString.TT_Help_Menu.Sound_Volume));
             menuSystem.AddOption(new CMenuItemVolume((int)CString.Options_Menu.SPEECH_VOLUME, 3, (int)CString.TT_Help_Menu.Speech_Volume));
             menuSystem.AddOption(new CMenuItemVolume((int)CString.Options_Menu.VIBRATION_STRENGTH, 2, (int)CString.TT_Help_Menu.Vibration_Strength));
             menuSystem.AddOption(new CMenuItem((int)CString.Options_Menu.SCREEN_SIZE, "ScreenSize", (int)CString.TT_Help_Menu.ScreenSize));
@@ -643,7 +643,7 @@ namespace DALRIREN.GameState
                         menuSystem.AddOption(new CMenuItemLevel(i + 1,
                                                                 CRuntimeState.Data.BestLives[i],
                                                                 CRuntimeState.Data.BestCoffees[i],
-                                                                CRuntimeState.LEVEL_UNCOMPLETED,
+                                                                CRuntimeState.NotSet,
                                                                 "Level", false));
                     }
                     menuSystem.SetSelected(CRuntimeState.JohnnyLastPlayedLevel);
@@ -655,7 +655,7 @@ namespace DALRIREN.GameState
                         menuSystem.AddOption(new CMenuItemLevel(i + 1,
                                                                 -1, 
                                                                 -1,
-                                                                CRuntimeState.LEVEL_UNCOMPLETED,
+                                                                CRuntimeState.NotSet,
                                                                 "Level", false));
                     }
                     menuSystem.SetSelected(CRuntimeState.JennyTrainingLastPlayedLevel);
@@ -690,7 +690,7 @@ namespace DALRIREN.GameState
                             {
                                 // Uncompleted levels are left out of the sum, not counted as zero
                                 // time.
-                                if (CRuntimeState.Data.BestTimes[i - j] != CRuntimeState.LEVEL_UNCOMPLETED)
+                                if (CRuntimeState.Data.BestTimes[i - j] != CRuntimeState.NotSet)
                                 {
                                     s += CRuntimeState.Data.BestTimes[i - j];
                                 }
@@ -708,7 +708,7 @@ namespace DALRIREN.GameState
                             int t = 0;
                             for (int j = 0; j < 100; j++)
                             {
-                                if (CRuntimeState.Data.BestTimes[j] != CRuntimeState.LEVEL_UNCOMPLETED)
+                                if (CRuntimeState.Data.BestTimes[j] != CRuntimeState.NotSet)
                                 {
                                     t += CRuntimeState.Data.BestTimes[j];
                                 }

@@ -428,9 +428,9 @@ namespace DALRIREN.GameState.Game
 			{
 				pauseMenu.PushLayer(false);
 				pauseMenu.AddOption(new CMenuItem(16, "Continue", 0));
-				pauseMenu.AddOption(new CMenuItem(4, "Options", (uint)ParallaxMenus.Options));
-				pauseMenu.AddOption(new CMenuItem(110, "HowToPlay", (uint)ParallaxMenus.Tutorial)); // How to play
-				pauseMenu.AddOption(new CMenuItem(17, "Exit", (uint)ParallaxMenus.Exit));
+				pauseMenu.AddOption(new CMenuItem(4, "Options", (int)ParallaxMenus.Options));
+				pauseMenu.AddOption(new CMenuItem(110, "HowToPlay", (int)ParallaxMenus.Tutorial)); // How to play
+				pauseMenu.AddOption(new CMenuItem(17, "Exit", (int)ParallaxMenus.Exit));
 				pauseMenu.FinaliseLayer();
 				paused = true;
 
@@ -452,7 +452,7 @@ namespace DALRIREN.GameState.Game
 					case "Exit":
 						// Johnny mode gets a different quit confirmation prompt from the speedrun
 						// modes.
-						pauseMenu.PushLayer(true, (uint)(CRuntimeState.GameMode == CRuntimeState.EGameMode.Johnny ? ParallaxMenus.ConfirmQuit : ParallaxMenus.ConfirmQuitSpeedrun));
+						pauseMenu.PushLayer(true, (int)(CRuntimeState.GameMode == CRuntimeState.EGameMode.Johnny ? ParallaxMenus.ConfirmQuit : ParallaxMenus.ConfirmQuitSpeedrun));
 						pauseMenu.AddOption(new CMenuItem(60, "Yes"));
 						pauseMenu.AddOption(new CMenuItem(61, "No"));
 						pauseMenu.FinaliseLayer();
@@ -465,8 +465,8 @@ namespace DALRIREN.GameState.Game
 						pauseMenu.PushLayer(true);
 						pauseMenu.AddOption(new CMenuItemVolume(8, 0, 6));
 						pauseMenu.AddOption(new CMenuItemVolume(9, 1, 7));
-						pauseMenu.AddOption(new CMenuItemVolume(151, 3, 13)); // Haptic
-						pauseMenu.AddOption(new CMenuItemVolume(57, 2, 10)); // Voice
+						pauseMenu.AddOption(new CMenuItemVolume(151, 3, 13)); // Voice
+						pauseMenu.AddOption(new CMenuItemVolume(57, 2, 10)); // Vibration
 						pauseMenu.FinaliseLayer();
 						break;
 					case "HowToPlay":
@@ -1498,7 +1498,7 @@ namespace DALRIREN.GameState.Game
 			return collided;
 		}
 
-		public CEntity getFloorEntity(int x, int y, int halfWidth, int offset, CEntity.ECollisionType collisionType, CEntity excludedEntity, CEntity currentEntity)
+		public CEntity getFloorEntity(int x, int y, int halfWidth, int offset, CEntity.ECollisionType collisionType, CEntity excludedEntity, CEntity currentEntity = null)
 		{
 			// Up to two distinct entities are tallied across the sample points. A third distinct
 			// entity is ignored, so which two get counted depends on left-to-right order.

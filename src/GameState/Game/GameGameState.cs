@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using DALRIREN.Core;
 using DALRIREN.Audio;
-using DALRIREN.Entities;
-using DALRIREN.Entities.Enemies;
-using DALRIREN.HUD;
 
 namespace DALRIREN.GameState.Game
 {
@@ -36,7 +33,7 @@ namespace DALRIREN.GameState.Game
         /// </summary>
         public void LoadMap(int mapNum)
         {
-            string fileName = "Content\\Maps\\" + mapNum + ".map";
+            string fileName = "Content/Maps/" + mapNum + ".map";
             System.IO.BinaryReader file;
             try
             {
@@ -249,7 +246,7 @@ namespace DALRIREN.GameState.Game
                 // to the title.
                 case CWorld.EResult.Complete:
                 {
-                    if (CRuntimeState.GameMode == CRuntimeState.EGameMode.MainGame)
+                    if (CRuntimeState.GameMode == CRuntimeState.EGameMode.Johnny)
                     {
                         return (CJPSCGame.EState.credits);
                     }

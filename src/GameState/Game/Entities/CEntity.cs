@@ -55,11 +55,11 @@ namespace DALRIREN.GameState.Game.Entities
 			int result = this.x;
 			if (this.world.hWraps())
 			{
-				if (this.x < this.wrapWidthRight)
+				if (this.x < this.wrapWidthLeft)
 				{
 					result = this.x + this.world.MapWidth() * 32 * 100;
 				}
-				else if (this.x > this.world.MapWidth() * 32 * 100 - this.wrapWidthLeft)
+				else if (this.x > this.world.MapWidth() * 32 * 100 - this.wrapWidthRight)
 				{
 					result = this.x - this.world.MapWidth() * 32 * 100;
 				}
@@ -89,7 +89,7 @@ namespace DALRIREN.GameState.Game.Entities
 		/// </summary>
 		protected bool isWrapping()
 		{
-			return (this.world.hWraps() && (this.x < this.wrapWidthRight || this.x > this.world.MapWidth() * 32 * 100 - this.wrapWidthLeft)) || (this.world.vWraps() && (this.y < this.wrapWidthTop || this.y > this.world.MapHeight() * 32 * 100 - this.wrapWidthBottom));
+			return (this.world.hWraps() && (this.x < this.wrapWidthLeft || this.x > this.world.MapWidth() * 32 * 100 - this.wrapWidthRight)) || (this.world.vWraps() && (this.y < this.wrapWidthTop || this.y > this.world.MapHeight() * 32 * 100 - this.wrapWidthBottom));
 		}
 
 		public virtual void UpdateStandingOnMovement()
@@ -151,7 +151,9 @@ namespace DALRIREN.GameState.Game.Entities
 			eCollisionTypeFloatable,
 			eCollisionTypePlayerCheck,
 			eCollisionTypeBurn,
-			eCollisionTypeExplosion
+			eCollisionTypeExplosion,
+			eCollisionTypeRobotoMirrorRight,
+			eCollisionTypeRobotoMirrorLeft
 		}
 
 		public enum EPlayerKillType

@@ -1597,7 +1597,7 @@ namespace DALRIREN.GameState.Game.Entities
                 // With _pushing set, the first test asks for a wall type that takes part in
                 // pushing, so a pushable entity can react. The loop below re-tests with the
                 // default type, so any solid overlap is still backed out.
-                if (world.checkHeightCollision(x + PLAYER_COLLISION_HALFWIDTH, y, PLAYER_COLLISION_HALFHEIGHT, PLAYER_COLLISION_HEIGHTOFFSET, _pushing ? ECollisionType.eCollisionTypeRightWall : ECollisionType.eCollisionTypeNormal))
+                if (world.checkHeightCollision(x + PLAYER_COLLISION_HALFWIDTH, y, PLAYER_COLLISION_HALFHEIGHT, PLAYER_COLLISION_HEIGHTOFFSET, _pushing ? ECollisionType.eCollisionTypePushRight : ECollisionType.eCollisionTypeNormal))
                 {
                     int count = 0;
                     mat = world.GetCollisionMaterial();
@@ -1628,7 +1628,7 @@ namespace DALRIREN.GameState.Game.Entities
             }
             else if (xv < 0)
             {
-                if (world.checkHeightCollision(x - PLAYER_COLLISION_HALFWIDTH, y, PLAYER_COLLISION_HALFHEIGHT, PLAYER_COLLISION_HEIGHTOFFSET, _pushing ? ECollisionType.eCollisionTypeLeftWall : ECollisionType.eCollisionTypeNormal))
+                if (world.checkHeightCollision(x - PLAYER_COLLISION_HALFWIDTH, y, PLAYER_COLLISION_HALFHEIGHT, PLAYER_COLLISION_HEIGHTOFFSET, _pushing ? ECollisionType.eCollisionTypePushLeft : ECollisionType.eCollisionTypeNormal))
                 {
                     int count = 0;
                     mat = world.GetCollisionMaterial();
@@ -1673,13 +1673,13 @@ namespace DALRIREN.GameState.Game.Entities
             // Worked example: x = 12800 and frame = 1650 draw sprite 16, 64×64, with its left edge
             // at pixel 96. hotCoalsTimer darkens the sprite while the coal cooldown runs.
             C2DRenderer.DrawSprite(texture, x / 100 - 32, y / 100 - 64,
-                frame / 100, 64, 64, direction, hotCoalsTimer > 0 ? Microsoft.Xna.Framework.Graphics.Color.DarkGray : Microsoft.Xna.Framework.Graphics.Color.White);
+                frame / 100, 64, 64, direction, hotCoalsTimer > 0 ? Color.DarkGray : Color.White);
             // On wrapping levels a second copy is drawn at the wrapped position, so the player
             // shows on both edges.
             if (isWrapping())
             {
                 C2DRenderer.DrawSprite(texture, wrappedX() / 100 - 32, wrappedY() / 100 - 64,
-                    frame / 100, 64, 64, direction, hotCoalsTimer > 0 ? Microsoft.Xna.Framework.Graphics.Color.DarkGray : Microsoft.Xna.Framework.Graphics.Color.White);
+                    frame / 100, 64, 64, direction, hotCoalsTimer > 0 ? Color.DarkGray : Color.White);
             }
         }
 

@@ -1,8 +1,6 @@
 using DALRIREN;
-using DALRIREN.ContentPipeline.Entities;
 using DALRIREN.Core;
 using DALRIREN.GameState.Game;
-using DALRIREN.GameState.Game.Data;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -254,7 +252,7 @@ internal class CEntityPushable : CEntity
 				continue;
 			}
 			case 6:
-				C2DRenderer.DrawSprite(texture, (float)(drawX / 100 - 64), (float)(drawY / 100 - 128), 0, frameSize.X, frameSize.Y, flip: false);
+				C2DRenderer.DrawSprite(texture, (float)(drawX / 100 - 64), (float)(drawY / 100 - 128), 0, frameSize.X, frameSize.Y, mirrored: false);
 				continue;
 			}
 			if (roller)
@@ -263,7 +261,7 @@ internal class CEntityPushable : CEntity
 			}
 			else
 			{
-				C2DRenderer.DrawSprite(texture, (float)(drawX / 100 - 32), (float)(drawY / 100) - frameSize.Y, burning ? burningFrame : frame, frameSize.X, frameSize.Y, flip: false);
+				C2DRenderer.DrawSprite(texture, (float)(drawX / 100 - 32), (float)(drawY / 100) - frameSize.Y, burning ? burningFrame : frame, frameSize.X, frameSize.Y, mirrored: false);
 			}
 		}
 	}

@@ -94,7 +94,7 @@ namespace DALRIREN.GameState.Game.Entities
         /// hundredths. Every robot starts airborne except gold, so it falls until the floor check
         /// settles it onto the ground.
         /// </summary>
-        public CEntityRoboto(CEntity.SEntityParameters parameters, bool _direction, ERobotoType _type, int phase)
+        public CEntityRoboto(CEntity.SEntityParameters parameters, bool _direction, ERobotoType _type, int phase = 0)
             : base(parameters, 3200, 3200, 6400, 0)
         {
             frame = 0;
@@ -708,8 +708,8 @@ namespace DALRIREN.GameState.Game.Entities
         {
             for(int i = 0; i < 10; i++)    //Look for kill blocks around us
             {
-                world.checkCollision(x + 3600, y - 400 + (720 * i), collisionType, this);
-                world.checkCollision(x - 3600, y - 400 + (720 * i), collisionType, this);
+                world.checkCollision(x + 3600, y + 400 - (720 * i), collisionType, this);
+                world.checkCollision(x - 3600, y + 400 - (720 * i), collisionType, this);
                 world.checkCollision(x - 3600 + (720 * i), y + 400, collisionType, this);
                 world.checkCollision(x - 3600 + (720 * i), y - 6800, collisionType, this);
             }
