@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using DALRIREN;
+using DALRIREN.Extras.MenuSystem;
 using DALRIREN.GameState;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -61,9 +62,25 @@ namespace DALRIREN.Tests
             }
         }
 
+        int frame;
+
+        /// <summary>
+        /// One update, drawn every tenth frame only: software OpenGL draws slowly, and a late
+        /// frame would make MonoGame run several updates to catch up.
+        /// </summary>
+        void Step()
+        {
+            if (++frame % 10 != 0)
+            {
+                Game.SuppressDraw();
+            }
+            Game.ResetElapsedTime();
+            Game.RunOneFrame();
+        }
+
         public void Frames(int count)
         {
-            Do(() => { for (int i = 0; i < count; i++) Game.RunOneFrame(); });
+            Do(() => { for (int i = 0; i < count; i++) Step(); });
         }
 
         /// <summary>Steps until the condition holds; false when maxFrames pass first.</summary>
@@ -74,7 +91,7 @@ namespace DALRIREN.Tests
             {
                 for (int i = 0; i < maxFrames && !(met = condition()); i++)
                 {
-                    Game.RunOneFrame();
+                    Step();
                 }
             });
             return met;
@@ -99,7 +116,7 @@ namespace DALRIREN.Tests
             Frames(2);
         }
 
-        public CGameState State
+        internal CGameState State
         {
             get { return (CGameState)stateField.GetValue(Game); }
         }
@@ -112,8 +129,49 @@ namespace DALRIREN.Tests
                 State.Unload();
                 stateField.SetValue(Game, null);
                 nextStateField.SetValue(Game, next);
-                Game.RunOneFrame();
+                Step();
             });
+        }
+
+        /// <summary>Reads a private field of one of the game's objects.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>Goes to the title and on to its main menu, claiming the pad when asked.</summary>
+        internal CMenuSystem ToMainMenu()
+        {
+            SwitchTo(CJPSCGame.EState.title);
+            CMenuSystem menu = Field<CMenuSystem>(State, "menuSystem");
+            Assert.True(RunUntil(() =>
+            {
+                string state = Field<object>(State, "state").ToString();
+                if (state == "Title" || state == "TitleIntro")
+                {
+                    Hold(Keys.Space);
+                    Step();
+                    Release(Keys.Space);
+                }
+                return state == "MainMenu" && menu.LayerCount() == 1 && Field<int>(State, "m_ReplayCheckDisplay") == 0;
+            }, 1200));
+            Frames(30);
+            return menu;
+        }
+
+        internal static CMenuLayer TopLayer(CMenuSystem menu)
+        {
+            List<CMenuLayer> layers = Field<List<CMenuLayer>>(menu, "m_Layers");
+            return layers[layers.Count - 1];
+        }
+
+        /// <summary>Moves the top layer's selection to the item with the given ID and chooses it.</summary>
+        internal void Choose(CMenuSystem menu, string id)
+        {
+            CMenuLayer layer = TopLayer(menu);
+            Do(() => layer.m_SelectedItem = layer.m_Items.FindIndex(item => item.ID == id));
+            Press(Keys.Space);
+            Frames(30);
         }
 
         public bool ErrorLogged
