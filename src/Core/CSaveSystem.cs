@@ -374,8 +374,8 @@ namespace DALRIREN.Core
                 // current state unchanged.
                 if( System.IO.File.Exists( filePath ) )
                 {
-                    FileStream fs = System.IO.File.Open( filePath, FileMode.Open, FileAccess.Read );
-                    if( fs != null )
+                    // Disposed even when Load throws, so a retry can open the file again.
+                    using( FileStream fs = System.IO.File.Open( filePath, FileMode.Open, FileAccess.Read ) )
                     {
                         CRuntimeState.Load( fs );
                     }

@@ -7,6 +7,7 @@ using System.Threading;
 using DALRIREN;
 using DALRIREN.Extras.MenuSystem;
 using DALRIREN.GameState;
+using DALRIREN.GameState.Game;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -50,6 +51,11 @@ namespace DALRIREN.Tests
 
         public void Do(Action action)
         {
+            if (Thread.CurrentThread == thread)
+            {
+                action();
+                return;
+            }
             Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
@@ -172,6 +178,21 @@ namespace DALRIREN.Tests
             Do(() => layer.m_SelectedItem = layer.m_Items.FindIndex(item => item.ID == id));
             Press(Keys.Space);
             Frames(30);
+        }
+
+        /// <summary>Starts a level of a mode as the title does, and waits until it plays.</summary>
+        internal CWorld StartLevel(CRuntimeState.EGameMode mode, int level)
+        {
+            Do(() =>
+            {
+                CRuntimeState.GameMode = mode;
+                CRuntimeState.Level = level;
+                CRuntimeState.ReplayMode = false;
+            });
+            SwitchTo(CJPSCGame.EState.game);
+            CWorld world = Field<CWorld>(State, "world");
+            Assert.True(RunUntil(() => Field<object>(world, "state").ToString() == "Playing" && Field<int>(world, "gameStartDelay") == 0, 300));
+            return world;
         }
 
         public bool ErrorLogged
