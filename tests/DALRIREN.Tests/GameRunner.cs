@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using DALRIREN;
+using DALRIREN.Core;
 using DALRIREN.Extras.MenuSystem;
 using DALRIREN.GameState;
 using DALRIREN.GameState.Game;
@@ -103,6 +104,19 @@ namespace DALRIREN.Tests
             return met;
         }
 
+        /// <summary>Steps until the condition holds, tapping the key every half second.</summary>
+        public bool RunUntil(Func<bool> condition, int maxFrames, Keys tap)
+        {
+            int frames = 0;
+            return RunUntil(() =>
+            {
+                frames++;
+                if (frames % 30 == 0) Hold(tap);
+                if (frames % 30 == 2) Release(tap);
+                return condition();
+            }, maxFrames);
+        }
+
         public void Hold(Keys key)
         {
             Do(() => { List<Keys> keys = (List<Keys>)keysField.GetValue(null); if (!keys.Contains(key)) keys.Add(key); });
@@ -132,7 +146,7 @@ namespace DALRIREN.Tests
         {
             Do(() =>
             {
-                State.Unload();
+                State?.Unload();
                 stateField.SetValue(Game, null);
                 nextStateField.SetValue(Game, next);
                 Step();
@@ -183,11 +197,18 @@ namespace DALRIREN.Tests
         /// <summary>Starts a level of a mode as the title does, and waits until it plays.</summary>
         internal CWorld StartLevel(CRuntimeState.EGameMode mode, int level)
         {
+            // Replays play through the pad the title claimed.
+            if (CInput.Instance.ActiveController == -1)
+            {
+                ToMainMenu();
+            }
             Do(() =>
             {
                 CRuntimeState.GameMode = mode;
                 CRuntimeState.Level = level;
                 CRuntimeState.ReplayMode = false;
+                // Levels start from the main menu, after the first full title.
+                CRuntimeState.ShowFullTitle = false;
             });
             SwitchTo(CJPSCGame.EState.game);
             CWorld world = Field<CWorld>(State, "world");

@@ -117,11 +117,12 @@ namespace DALRIREN.Tests
         public void FinishingACheckpointLevelRaisesTheMaxLevelAndSaves()
         {
             runner.ClearSave();
+            runner.Do(() => CRuntimeState.Data.JohnnyMaxLevel = 4);
             CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 4);
             runner.Do(() => world.FinishedLevel());
             Assert.True(GameRunner.Field<bool>(world, "showCheckpoint"));
             Assert.True(runner.RunUntil(() => CRuntimeState.Level == 5, 600));
-            Assert.True(CRuntimeState.Data.JohnnyMaxLevel >= 5);
+            Assert.Equal(5, CRuntimeState.Data.JohnnyMaxLevel);
             Assert.True(File.Exists(Path.Combine(runner.Folder, "Save", "save.sav")));
         }
 

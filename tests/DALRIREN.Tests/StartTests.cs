@@ -18,6 +18,7 @@ namespace DALRIREN.Tests
         [Fact]
         public void GameStartsOnTheLogoThenTheTitleClaimsThePadAndShowsTheMainMenu()
         {
+            runner.Do(() => CRuntimeState.ShowFullTitle = true);
             runner.SwitchTo(CJPSCGame.EState.ralratra);
             Assert.IsType<CRalratraGameState>(runner.State);
             Assert.Equal(1280, runner.Game.GraphicsDevice.PresentationParameters.BackBufferWidth);
