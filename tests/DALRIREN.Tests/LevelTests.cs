@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using DALRIREN.Extras;
 using DALRIREN.GameState;
 using DALRIREN.GameState.Game;
 using DALRIREN.GameState.Game.Entities;
@@ -32,6 +34,7 @@ namespace DALRIREN.Tests
         {
             CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 0);
             CEntityPlayer player = world.Player;
+            int coffees = CRuntimeState.Data.Stats.Coffees;
             int startX = X(player);
             int floorY = Y(player);
 
@@ -54,7 +57,64 @@ namespace DALRIREN.Tests
             runner.Release(Keys.Right);
             runner.Release(Keys.Z);
             Assert.True(CRuntimeState.Data.Stats.LevelCompleted[0]);
+            Assert.True(CRuntimeState.Data.Stats.Coffees > coffees);
             Assert.False(runner.ErrorLogged);
+        }
+
+        static T First<T>(CWorld world) where T : CEntity
+        {
+            foreach (CEntity entity in GameRunner.Field<CEntity[]>(world, "entities"))
+            {
+                if (entity is T)
+                {
+                    return (T)entity;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Sets the player down where an entity stands.</summary>
+        void MovePlayerTo(CWorld world, CEntity entity)
+        {
+            runner.Do(() =>
+            {
+                typeof(CEntity).GetField("x", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(world.Player, X(entity));
+                typeof(CEntity).GetField("y", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(world.Player, Y(entity));
+            });
+        }
+
+        [Fact]
+        public void WalkingIntoAPresentPushesIt()
+        {
+            CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 3);
+            CEntityPushable present = First<CEntityPushable>(world);
+            int presentX = X(present);
+            Assert.True(presentX > X(world.Player));
+            runner.Hold(Keys.Right);
+            runner.Frames(90);
+            runner.Release(Keys.Right);
+            Assert.True(X(present) > presentX);
+        }
+
+        [Fact]
+        public void ReadingASignpostShowsItsTextAndACrackerSnaps()
+        {
+            CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 8);
+            CEntitySignpost sign = First<CEntitySignpost>(world);
+            MovePlayerTo(world, sign);
+            runner.Frames(2);
+            runner.Press(Keys.X);
+            CDialogBox dialog = GameRunner.Field<CDialogBox>(world, "dialogBox");
+            Assert.False(dialog.Finished());
+            Assert.Equal(GameRunner.Field<int>(sign, "textID"), GameRunner.Field<int>(dialog, "m_TextID"));
+            Assert.True(runner.RunUntil(() => dialog.Finished(), 600, Keys.Space));
+
+            int crackers = CRuntimeState.Data.Stats.Crackers;
+            CEntityCracker cracker = First<CEntityCracker>(world);
+            MovePlayerTo(world, cracker);
+            runner.Frames(5);
+            Assert.Equal(crackers + 1, CRuntimeState.Data.Stats.Crackers);
+            Assert.True(GameRunner.Field<bool>(cracker, "snapped"));
         }
 
         [Fact]
