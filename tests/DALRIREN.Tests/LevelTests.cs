@@ -118,6 +118,21 @@ namespace DALRIREN.Tests
         }
 
         [Fact]
+        public void AFallingPresentCrushesARobot()
+        {
+            CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 3);
+            CEntityRoboto robot = First<CEntityRoboto>(world);
+            CEntityPushable present = First<CEntityPushable>(world);
+            int enemies = GameRunner.Field<int>(world, "enemies");
+            runner.Do(() =>
+            {
+                typeof(CEntity).GetField("x", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(present, X(robot));
+                typeof(CEntity).GetField("y", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(present, Y(robot) - 9600);
+            });
+            Assert.True(runner.RunUntil(() => GameRunner.Field<int>(world, "enemies") == enemies - 1, 120));
+        }
+
+        [Fact]
         public void KillingEveryRobotOpensTheExit()
         {
             CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 1);
