@@ -73,13 +73,13 @@ namespace DALRIREN.Tests
             return null;
         }
 
-        /// <summary>Sets the player down where an entity stands.</summary>
-        void MovePlayerTo(CWorld world, CEntity entity)
+        /// <summary>Sets an entity down at a position, in hundredths of a pixel.</summary>
+        void Place(CEntity entity, int x, int y)
         {
             runner.Do(() =>
             {
-                typeof(CEntity).GetField("x", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(world.Player, X(entity));
-                typeof(CEntity).GetField("y", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(world.Player, Y(entity));
+                typeof(CEntity).GetField("x", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(entity, x);
+                typeof(CEntity).GetField("y", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(entity, y);
             });
         }
 
@@ -101,7 +101,7 @@ namespace DALRIREN.Tests
         {
             CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 8);
             CEntitySignpost sign = First<CEntitySignpost>(world);
-            MovePlayerTo(world, sign);
+            Place(world.Player, X(sign), Y(sign));
             runner.Frames(2);
             runner.Press(Keys.X);
             CDialogBox dialog = GameRunner.Field<CDialogBox>(world, "dialogBox");
@@ -111,7 +111,7 @@ namespace DALRIREN.Tests
 
             int crackers = CRuntimeState.Data.Stats.Crackers;
             CEntityCracker cracker = First<CEntityCracker>(world);
-            MovePlayerTo(world, cracker);
+            Place(world.Player, X(cracker), Y(cracker));
             runner.Frames(5);
             Assert.Equal(crackers + 1, CRuntimeState.Data.Stats.Crackers);
             Assert.True(GameRunner.Field<bool>(cracker, "snapped"));
@@ -124,11 +124,7 @@ namespace DALRIREN.Tests
             CEntityRoboto robot = First<CEntityRoboto>(world);
             CEntityPushable present = First<CEntityPushable>(world);
             int enemies = GameRunner.Field<int>(world, "enemies");
-            runner.Do(() =>
-            {
-                typeof(CEntity).GetField("x", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(present, X(robot));
-                typeof(CEntity).GetField("y", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(present, Y(robot) - 9600);
-            });
+            Place(present, X(robot), Y(robot) - 9600);
             Assert.True(runner.RunUntil(() => GameRunner.Field<int>(world, "enemies") == enemies - 1, 120));
         }
 
