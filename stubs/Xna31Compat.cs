@@ -8,8 +8,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SpriteBlendMode
     {
         None,
-        AlphaBlend,
-        Additive
+        AlphaBlend
     }
 
     /// <summary>XNA 3.1 device-state saving choice; MonoGame sets its own states on each Begin.</summary>
@@ -38,15 +37,7 @@ namespace Microsoft.Xna.Framework.Graphics
         static BlendState ToBlendState(SpriteBlendMode blendMode)
         {
             // XNA 3.1 textures and blending are straight alpha.
-            switch (blendMode)
-            {
-                case SpriteBlendMode.None:
-                    return BlendState.Opaque;
-                case SpriteBlendMode.Additive:
-                    return BlendState.Additive;
-                default:
-                    return BlendState.NonPremultiplied;
-            }
+            return blendMode == SpriteBlendMode.None ? BlendState.Opaque : BlendState.NonPremultiplied;
         }
 
         public static void Begin(this SpriteBatch spriteBatch, SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode)
