@@ -159,7 +159,13 @@ namespace DALRIREN
 				streamWriter.Close();
 				this.nextState = this.currentState;
 				this.currentState = CJPSCGame.EState.none;
+				CGameState failedState = this.gameState;
 				this.gameState = null;
+				// The failed state's own content is released before it is loaded again.
+				if (failedState != null)
+				{
+					failedState.Unload();
+				}
 			}
 		}
 

@@ -83,10 +83,12 @@ namespace DALRIREN.Audio
             }
 
             // A queued track starts only after the current cue has stopped. This includes a stop
-            // from StopMusic, which leaves the cue in place for this check.
+            // from StopMusic, which leaves the cue in place for this check. A track that has ended
+            // is no longer current, so asking for it again plays it.
             if (m_MusicCue != null && m_MusicCue.IsStopped)
             {
                 m_MusicCue = null;
+                m_CurrentMusicID = -1;
                 if (m_QueuedMusicID != -1)
                 {
                     PlayMusic(m_QueuedMusicID);

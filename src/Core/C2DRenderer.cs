@@ -120,8 +120,13 @@ namespace DALRIREN.Core
                 if (!mustUsePowerOfTwoRenderTargets)
                 {
                     mustUsePowerOfTwoRenderTargets = true;
-                    // Cleared so the retry does not compare against or dispose the objects that
-                    // were just disposed.
+                    // A target made before the depth buffer failed is disposed (disposing the old
+                    // one again does nothing), then cleared so the retry does not compare against
+                    // or dispose it.
+                    if (renderTarget != null)
+                    {
+                        renderTarget.Dispose();
+                    }
                     renderTarget = null;
                     depthStencil = null;
                     SetRenderTargetSize(width, height);

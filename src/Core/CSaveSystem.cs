@@ -31,6 +31,8 @@ namespace DALRIREN.Core
         private CMenuSystem m_MenuSystem;
         private CReplay m_ReplayToSave;
         private int m_ReplayLevelNumber;
+        private CReplay m_QueuedReplay;
+        private int m_QueuedReplayLevelNumber;
         private bool m_QueuedSave;
         private bool m_StartSignIn;
         private int m_SignInWaitTimer;
@@ -88,13 +90,16 @@ namespace DALRIREN.Core
             if( m_SaveCancelled )
                 return;
 
-            m_ReplayToSave = saveReplay;
-            m_ReplayLevelNumber = replayLevel;
-
             // If a save is already running, this one is queued and started once the current one
-            // finishes. Only the newest replay and level are kept.
+            // finishes, with its own replay and level; the running save keeps its own. Only the
+            // newest queued replay and level are kept.
             if( m_SaveComplete )
             {
+                m_ReplayToSave = saveReplay;
+                m_ReplayLevelNumber = replayLevel;
+                // The last save's worker has ended, so a new one is started even when Update has
+                // not yet gone back to None.
+                m_ThreadStarted = false;
                 m_SaveComplete = false;
                 m_TextTimer = 0.0f;
                 m_SaveDisplayTimer = 120;
@@ -102,6 +107,8 @@ namespace DALRIREN.Core
             }
             else
             {
+                m_QueuedReplay = saveReplay;
+                m_QueuedReplayLevelNumber = replayLevel;
                 m_QueuedSave = true;
             }
         }
@@ -111,6 +118,9 @@ namespace DALRIREN.Core
             if( m_SaveComplete )
             {
                 m_SaveCancelled = false;
+                // A fresh save writes no replay, so an earlier one's buffer is not written again.
+                m_ReplayToSave = null;
+                m_ThreadStarted = false;
                 m_SaveComplete = false;
                 m_TextTimer = 0.0f;
                 m_SaveDisplayTimer = 120;
@@ -185,7 +195,7 @@ namespace DALRIREN.Core
                 // if we have queued a save, make it happen now.
                 if( m_QueuedSave )
                 {
-                    BeginSave( );
+                    BeginSave( m_QueuedReplay, m_QueuedReplayLevelNumber );
                 }
             }
 
@@ -329,11 +339,14 @@ namespace DALRIREN.Core
             try
             {
                 string filePath = System.IO.Path.Combine( location, "save.sav" );
-                // FileMode.Create replaces any earlier save file.
-                FileStream fs = System.IO.File.Open( filePath, FileMode.Create, FileAccess.Write );
-                if( fs != null )
+                // FileMode.Create replaces any earlier save file. The stream is disposed even when
+                // writing throws, so a retry can open the file again.
+                using( FileStream fs = System.IO.File.Open( filePath, FileMode.Create, FileAccess.Write ) )
                 {
-                    CRuntimeState.Save( fs );
+                    if( fs != null )
+                    {
+                        CRuntimeState.Save( fs );
+                    }
                 }
 
                 if( m_ReplayToSave != null )
@@ -341,10 +354,12 @@ namespace DALRIREN.Core
                     // Replay files are named by level number, for example 3Replay.rep.
                     // CheckReplayExistence and LoadReplay use the same names.
                     filePath = System.IO.Path.Combine( location, m_ReplayLevelNumber.ToString( ) + "Replay.rep" );
-                    fs = System.IO.File.Open( filePath, FileMode.Create, FileAccess.Write );
-                    if( fs != null )
+                    using( FileStream fs = System.IO.File.Open( filePath, FileMode.Create, FileAccess.Write ) )
                     {
-                        m_ReplayToSave.Save( fs );
+                        if( fs != null )
+                        {
+                            m_ReplayToSave.Save( fs );
+                        }
                     }
                 }
 
@@ -425,11 +440,14 @@ namespace DALRIREN.Core
                 string filePath = System.IO.Path.Combine( location, level.ToString( ) + "Replay.rep" );
                 if( System.IO.File.Exists( filePath ) )
                 {
-                    FileStream fs = System.IO.File.Open( filePath, FileMode.Open, FileAccess.Read );
-                    if( fs != null )
+                    // Disposed even when Load throws, so the replay can be saved over later.
+                    using( FileStream fs = System.IO.File.Open( filePath, FileMode.Open, FileAccess.Read ) )
                     {
-                        replay.Load( fs );
-                        loaded = true;
+                        if( fs != null )
+                        {
+                            replay.Load( fs );
+                            loaded = true;
+                        }
                     }
                 }
 

@@ -131,7 +131,7 @@ namespace DALRIREN.GameState
 		internal static bool UpdateJennyTrainingMaxLevel()
 		{
 			bool unlock = false;
-			if (Data.JennyTrainingMaxLevel < Level + 1)
+			if (Data.JennyTrainingMaxLevel < Level + 1 && Data.JennyTrainingMaxLevel < NumJennyTrainingLevels-1)
 			{
 				Data.JennyTrainingMaxLevel = Level + 1;
 				unlock = true;
@@ -148,7 +148,7 @@ namespace DALRIREN.GameState
 		internal static bool UpdateJennyMaxLevel()
 		{
 			bool unlock = false;
-			if (Data.JennyMaxLevel < Level + 1)
+			if (Data.JennyMaxLevel < Level + 1 && Data.JennyMaxLevel < NumLevels-1)
 			{
 				Data.JennyMaxLevel = Level + 1;
 				unlock = true;

@@ -65,7 +65,7 @@ namespace DALRIREN.GameState
 			}
 			Color color = Color.Black;
 			color.A = (byte)(fade * 255f);
-			C2DRenderer.DrawRect(0f, 0f, 1280f, 720f, color);
+			C2DRenderer.DrawRect(0f, 0f, (float)width, (float)height, color);
 			this.spriteBatch.End();
 		}
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Reflection;
+using DALRIREN.Audio;
 using DALRIREN.Extras;
 using DALRIREN.GameState;
 using DALRIREN.GameState.Game;
@@ -172,14 +173,17 @@ namespace DALRIREN.Tests
         }
 
         [Fact]
-        public void RestartByChoiceKeepsTheLives()
+        public void RestartByChoiceKeepsTheLivesAndPlaysTheEndedTrackAgain()
         {
             CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Johnny, 0);
             CHUD hud = GameRunner.Field<CHUD>(world, "hud");
             int lives = hud.Lives;
+            // The level's track does not loop; the restart asks for it again once it has ended.
+            Assert.True(runner.RunUntil(() => GameRunner.Field<object>(CAudio.Instance, "m_MusicCue") == null, 600));
             runner.Hold(Keys.C);
             Assert.True(runner.RunUntil(() => GameRunner.Field<object>(world, "state").ToString() == "RestartFadeOut", 150));
             runner.Release(Keys.C);
+            Assert.True(runner.RunUntil(() => GameRunner.Field<object>(CAudio.Instance, "m_MusicCue") != null, 300));
             Assert.True(runner.RunUntil(() => GameRunner.Field<object>(world, "state").ToString() == "Playing", 300));
             Assert.Equal(lives, hud.Lives);
         }

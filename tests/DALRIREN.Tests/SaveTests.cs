@@ -1,9 +1,11 @@
 using System.IO;
+using System.Threading;
 using DALRIREN.Core;
 using DALRIREN.Extras;
 using DALRIREN.Extras.MenuSystem;
 using DALRIREN.GameState;
 using DALRIREN.GameState.Game;
+using DALRIRENRebirth.Extras;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -27,6 +29,8 @@ namespace DALRIREN.Tests
         [Fact]
         public void SavedProgressLoadsBack()
         {
+            // Away from the main menu, which saves any change it sees.
+            runner.SwitchTo(CJPSCGame.EState.upsell);
             runner.ClearSave();
             runner.Do(() =>
             {
@@ -37,6 +41,10 @@ namespace DALRIREN.Tests
                 CRuntimeState.Data.Stats.Jumps = 55;
                 CSaveSystem.Instance.BeginSaveFresh();
             });
+            // A save asked for as soon as the last one's worker ends, before the next update, runs.
+            Assert.True(runner.RunUntil(() => GameRunner.Field<bool>(CSaveSystem.Instance, "m_ThreadStarted"), 10));
+            Assert.True(SpinWait.SpinUntil(() => !CSaveSystem.Instance.IsBusy(), 5000));
+            runner.Do(() => CSaveSystem.Instance.BeginSave());
             Assert.True(runner.RunUntil(() => !CSaveSystem.Instance.IsBusy(), 300));
             Assert.True(File.Exists(SaveFile));
 
@@ -77,15 +85,22 @@ namespace DALRIREN.Tests
                 runner.Press(Keys.Space);
                 Assert.True(runner.RunUntil(() => prompt.LayerCount() == 1 && CSaveSystem.Instance.IsBlockingBusy(), 300));
                 runner.Frames(30);
+                // A replay's save asked for meanwhile waits, and runs once this one is given up.
+                runner.Do(() => CSaveSystem.Instance.BeginSave(new CReplay(), 5));
+                File.Delete(save);
+                Directory.CreateDirectory(save);
                 runner.Press(Keys.Down);
                 runner.Press(Keys.Space);
-                Assert.True(runner.RunUntil(() => !CSaveSystem.Instance.IsBusy(), 300));
+                Assert.True(runner.RunUntil(() => !CSaveSystem.Instance.IsBusy() && File.Exists(Path.Combine(save, "5Replay.rep")), 300));
                 Assert.Equal(selected, main.m_SelectedItem);
                 Assert.Equal(1, title.LayerCount());
             }
             finally
             {
-                File.Delete(save);
+                if (File.Exists(save))
+                {
+                    File.Delete(save);
+                }
                 runner.ClearSave();
             }
         }
@@ -154,6 +169,51 @@ namespace DALRIREN.Tests
             Assert.True(runner.RunUntil(() => runner.State is CTitleGameState, 900));
             Assert.Equal(jumps, CRuntimeState.Data.Stats.Jumps);
             runner.Do(() => CRuntimeState.ReplayMode = false);
+        }
+
+        [Fact]
+        public void ReplaysAreSavedUnderTheirOwnLevelAndLaterSavesKeepThem()
+        {
+            runner.ClearSave();
+            string file = Path.Combine(runner.Folder, "Save", "0Replay.rep");
+            runner.Do(() => { CRuntimeState.Data.BestTimes[0] = CRuntimeState.NotSet; CRuntimeState.Data.BestTimes[1] = CRuntimeState.NotSet; });
+            CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Jenny, 0);
+            runner.Frames(30);
+            runner.Do(() => world.FinishedLevel());
+            Assert.True(runner.RunUntil(() => !CSaveSystem.Instance.IsBusy() && File.Exists(file), 300));
+            byte[] saved = File.ReadAllBytes(file);
+
+            // The next level records into the same buffer; Options > Save writes no replay.
+            Assert.True(runner.RunUntil(() => CRuntimeState.Level == 1 && GameRunner.Field<object>(world, "state").ToString() == "Playing", 600));
+            runner.Frames(30);
+            runner.Do(() => CSaveSystem.Instance.BeginSaveFresh());
+            Assert.True(runner.RunUntil(() => !CSaveSystem.Instance.IsBusy(), 300));
+            Assert.Equal(saved, File.ReadAllBytes(file));
+
+            // A save asked for while the best time's save runs waits and leaves that replay be.
+            runner.Do(() => { world.FinishedLevel(); CSaveSystem.Instance.BeginSave(); });
+            Assert.True(runner.RunUntil(() => !CSaveSystem.Instance.IsBusy(), 300));
+            Assert.True(File.Exists(Path.Combine(runner.Folder, "Save", "1Replay.rep")));
+        }
+
+        [Fact]
+        public void AReplayThatFailsToLoadIsSavedOverByTheNextBestTime()
+        {
+            runner.ClearSave();
+            string file = Path.Combine(runner.Folder, "Save", "0Replay.rep");
+            // Version 1 and 100 frames, but the frames are missing.
+            File.WriteAllBytes(file, new byte[] { 1, 0, 0, 0, 100, 0, 0, 0 });
+            runner.StartLevel(CRuntimeState.EGameMode.Jenny, 0);
+            runner.Do(() => CRuntimeState.ReplayMode = true);
+            runner.SwitchTo(CJPSCGame.EState.game);
+            Assert.True(runner.RunUntil(() => runner.State is CTitleGameState, 900, Keys.Space));
+            runner.Do(() => CRuntimeState.Data.BestTimes[0] = CRuntimeState.NotSet);
+
+            CWorld world = runner.StartLevel(CRuntimeState.EGameMode.Jenny, 0);
+            runner.Frames(30);
+            runner.Do(() => world.FinishedLevel());
+            Assert.True(runner.RunUntil(() => !CSaveSystem.Instance.IsBusy(), 300));
+            Assert.True(new FileInfo(file).Length > 8);
         }
     }
 }

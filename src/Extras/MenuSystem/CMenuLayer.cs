@@ -137,7 +137,7 @@ namespace DALRIREN.Extras.MenuSystem
         {
             // When every item fits in the screen height less 160, the list is centred and stays
             // still.
-            if (m_YSpacing + (m_Items.Count - 1) * (m_YSize + m_YSpacing) <= m_System.ScreenHeight - 160)
+            if (m_Items.Count * (m_YSpacing + m_YSize) - m_YSpacing <= m_System.ScreenHeight - 160)
             {
                 // Half the overflow, negated; a negative overflow gives a positive offset that
                 // pushes a short list down.

@@ -337,9 +337,8 @@ namespace DALRIREN.GameState.Game
                 }
                 if( livesGot > 0 )
                 {
-                    // This adds to the field directly, so the 99 limit in the Lives setter is not
-                    // applied here.
-                    lives += livesGot;
+                    // Through the setter, so the 99 limit applies here too.
+                    Lives += livesGot;
                     livesGetX = 80.0f;
                     livesGetXV = 2.0f;
 
