@@ -1,535 +1,548 @@
-using System.IO;
+#region Using Directives
+
+using System;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+using DALRIREN.Audio;
 using DALRIREN.Core;
+
+#endregion
 
 namespace DALRIREN.GameState
 {
-    /// <summary>
-    /// Lifetime play counters, plus per-level lives and completion flags for levels 0 to 99.
-    /// </summary>
-    public class CStats
-    {
-        public int Jumps;
-        public int SingleJumps;
-        public int DoubleJumps;
-        public int RollJumps;
-        public int WallJumps;
-
-        public int Rolls;
-        public int LeftRolls;
-        public int RightRolls;
-        public int NormalRolls;
-        public int RobotRolls;
-        public int WallRolls;
-
-        public int Robots;
-        public int RedRobots;
-        public int BlueRobots;
-        public int GreenRobots;
-        public int GoldRobots;
-        public int NoirRobots;
-
-        public int Coffees;
-
-        public int GameOvers;
-        public int Lives;
-        public int LivesBurnt;
-        public int LivesBlownUp;
-        public int LivesDrowned;
-        public int LivesShot;
-        public int LivesRobot;
-        public int LivesSpikes;
-
-        public int Bombs;
-        public int Crackers;
-        public int Puddings;
-
-        /// <summary>
-        /// Fixed at 100 entries. CopyFrom, Equals, Save and Load all loop exactly 100 times, so
-        /// both sides must have arrays of at least that length.
-        /// </summary>
-        public int[] LivesPerLevel = new int[100];
-        public bool[] LevelCompleted = new bool[100];
-
-        /// <summary>
-        /// Copies values into this object's own arrays rather than sharing b's, so later changes to
-        /// b do not show up here.
-        /// </summary>
-        public void CopyFrom(CStats b)
-        {
-            Jumps = b.Jumps;
-            SingleJumps = b.SingleJumps;
-            DoubleJumps = b.DoubleJumps;
-            RollJumps = b.RollJumps;
-            WallJumps = b.WallJumps;
-
-            Rolls = b.Rolls;
-            LeftRolls = b.LeftRolls;
-            RightRolls = b.RightRolls;
-            NormalRolls = b.NormalRolls;
-            RobotRolls = b.RobotRolls;
-            WallRolls = b.WallRolls;
-
-            Robots = b.Robots;
-            RedRobots = b.RedRobots;
-            BlueRobots = b.BlueRobots;
-            GreenRobots = b.GreenRobots;
-            GoldRobots = b.GoldRobots;
-            NoirRobots = b.NoirRobots;
-
-            Coffees = b.Coffees;
-
-            GameOvers = b.GameOvers;
-            Lives = b.Lives;
-            LivesBurnt = b.LivesBurnt;
-            LivesBlownUp = b.LivesBlownUp;
-            LivesDrowned = b.LivesDrowned;
-            LivesShot = b.LivesShot;
-            LivesRobot = b.LivesRobot;
-            LivesSpikes = b.LivesSpikes;
-
-            Bombs = b.Bombs;
-            Crackers = b.Crackers;
-            Puddings = b.Puddings;
-
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
-            {
-                LivesPerLevel[levelIndex] = b.LivesPerLevel[levelIndex];
-                LevelCompleted[levelIndex] = b.LevelCompleted[levelIndex];
-            }
-        }
-
-        /// <summary>
-        /// Compares every field and returns at the first difference. Anything that is not a CStats,
-        /// including null, is unequal.
-        /// </summary>
-        public override bool Equals(object obj)
-        {
-            CStats objStats = obj as CStats;
-            if (objStats == null)
-            {
-                return false;
-            }
-
-            if (Jumps != objStats.Jumps)
-            {
-                return false;
-            }
-
-            if (SingleJumps != objStats.SingleJumps)
-            {
-                return false;
-            }
-
-            if (DoubleJumps != objStats.DoubleJumps)
-            {
-                return false;
-            }
-
-            if (RollJumps != objStats.RollJumps)
-            {
-                return false;
-            }
-
-            if (WallJumps != objStats.WallJumps)
-            {
-                return false;
-            }
-
-
-            if (Rolls != objStats.Rolls)
-            {
-                return false;
-            }
-
-            if (LeftRolls != objStats.LeftRolls)
-            {
-                return false;
-            }
-
-            if (RightRolls != objStats.RightRolls)
-            {
-                return false;
-            }
-
-            if (NormalRolls != objStats.NormalRolls)
-            {
-                return false;
-            }
-
-            if (RobotRolls != objStats.RobotRolls)
-            {
-                return false;
-            }
-
-            if (WallRolls != objStats.WallRolls)
-            {
-                return false;
-            }
-
-
-            if (Robots != objStats.Robots)
-            {
-                return false;
-            }
-
-            if (RedRobots != objStats.RedRobots)
-            {
-                return false;
-            }
-
-            if (BlueRobots != objStats.BlueRobots)
-            {
-                return false;
-            }
-
-            if (GreenRobots != objStats.GreenRobots)
-            {
-                return false;
-            }
-
-            if (GoldRobots != objStats.GoldRobots)
-            {
-                return false;
-            }
-
-            if (NoirRobots != objStats.NoirRobots)
-            {
-                return false;
-            }
-
-
-            if (Coffees != objStats.Coffees)
-            {
-                return false;
-            }
-
-
-            if (GameOvers != objStats.GameOvers)
-            {
-                return false;
-            }
-
-            if (Lives != objStats.Lives)
-            {
-                return false;
-            }
-
-            if (LivesBurnt != objStats.LivesBurnt)
-            {
-                return false;
-            }
-
-            if (LivesBlownUp != objStats.LivesBlownUp)
-            {
-                return false;
-            }
-
-            if (LivesDrowned != objStats.LivesDrowned)
-            {
-                return false;
-            }
-
-            if (LivesShot != objStats.LivesShot)
-            {
-                return false;
-            }
-
-            if (LivesRobot != objStats.LivesRobot)
-            {
-                return false;
-            }
-
-            if (LivesSpikes != objStats.LivesSpikes)
-            {
-                return false;
-            }
-
-
-            if (Bombs != objStats.Bombs)
-            {
-                return false;
-            }
-
-            if (Crackers != objStats.Crackers)
-            {
-                return false;
-            }
-
-            if (Puddings != objStats.Puddings)
-            {
-                return false;
-            }
-
-
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
-            {
-                if (LivesPerLevel[levelIndex] != objStats.LivesPerLevel[levelIndex])
-                {
-                    return false;
-                }
-
-                if (LevelCompleted[levelIndex] != objStats.LevelCompleted[levelIndex])
-                {
-                    return false;
-                }
-            }
-
-            return true;
-        }
-
-
-        /// <summary>
-        /// Keeps the default reference hash. Two equal instances can therefore hash differently, so
-        /// do not rely on this for hashing by value.
-        /// </summary>
-        public override int GetHashCode()
-        {
-            return base.GetHashCode();
-        }
-
-
-
-        /// <summary>
-        /// The binary layout is the field order itself: 29 Int32 values, then 100 pairs of Int32
-        /// and Boolean, 116 + 500 = 616 bytes. Any change here must be matched in Load, or existing
-        /// save data is read shifted.
-        /// </summary>
-        internal void Save(BinaryWriter writer)
-        {
-            writer.Write(Jumps);
-            writer.Write(SingleJumps);
-            writer.Write(DoubleJumps);
-            writer.Write(RollJumps);
-            writer.Write(WallJumps);
-
-            writer.Write(Rolls);
-            writer.Write(LeftRolls);
-            writer.Write(RightRolls);
-            writer.Write(NormalRolls);
-            writer.Write(RobotRolls);
-            writer.Write(WallRolls);
-
-            writer.Write(Robots);
-            writer.Write(RedRobots);
-            writer.Write(BlueRobots);
-            writer.Write(GreenRobots);
-            writer.Write(GoldRobots);
-            writer.Write(NoirRobots);
-
-            writer.Write(Coffees);
-
-            writer.Write(GameOvers);
-            writer.Write(Lives);
-            writer.Write(LivesBurnt);
-            writer.Write(LivesBlownUp);
-            writer.Write(LivesDrowned);
-            writer.Write(LivesShot);
-            writer.Write(LivesRobot);
-            writer.Write(LivesSpikes);
-
-            writer.Write(Bombs);
-            writer.Write(Crackers);
-            writer.Write(Puddings);
-
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
-            {
-                writer.Write(LivesPerLevel[levelIndex]);
-                writer.Write(LevelCompleted[levelIndex]);
-            }
-        }
-
-        /// <summary>
-        /// Must read in exactly Save's order. A shorter stream throws from the reader before all
-        /// fields are set, leaving earlier fields already overwritten.
-        /// </summary>
-        internal void Load(BinaryReader reader)
-        {
-            Jumps = reader.ReadInt32();
-            SingleJumps = reader.ReadInt32();
-            DoubleJumps = reader.ReadInt32();
-            RollJumps = reader.ReadInt32();
-            WallJumps = reader.ReadInt32();
-
-            Rolls = reader.ReadInt32();
-            LeftRolls = reader.ReadInt32();
-            RightRolls = reader.ReadInt32();
-            NormalRolls = reader.ReadInt32();
-            RobotRolls = reader.ReadInt32();
-            WallRolls = reader.ReadInt32();
-
-            Robots = reader.ReadInt32();
-            RedRobots = reader.ReadInt32();
-            BlueRobots = reader.ReadInt32();
-            GreenRobots = reader.ReadInt32();
-            GoldRobots = reader.ReadInt32();
-            NoirRobots = reader.ReadInt32();
-
-            Coffees = reader.ReadInt32();
-
-            GameOvers = reader.ReadInt32();
-            Lives = reader.ReadInt32();
-            LivesBurnt = reader.ReadInt32();
-            LivesBlownUp = reader.ReadInt32();
-            LivesDrowned = reader.ReadInt32();
-            LivesShot = reader.ReadInt32();
-            LivesRobot = reader.ReadInt32();
-            LivesSpikes = reader.ReadInt32();
-
-            Bombs = reader.ReadInt32();
-            Crackers = reader.ReadInt32();
-            Puddings = reader.ReadInt32();
-
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
-            {
-                LivesPerLevel[levelIndex] = reader.ReadInt32();
-                LevelCompleted[levelIndex] = reader.ReadBoolean();
-            }
-        }
-    }
-
-    /// <summary>
-    /// Saved progress and settings: highest levels, per-level bests for 100 levels, two unlock
-    /// flags, four volumes, screen scale and stats.
-    /// </summary>
-    public class CRuntimeData
-    {
-        public int JohnnyMaxLevel;
-        public int JennyTrainingMaxLevel;
-        public int JennyMaxLevel;
-
-        public int[] BestLives = new int[100];
-        public int[] BestCoffees = new int[100];
-        public int[] BestTimes = new int[100];
-
-        public bool[] Unlocks = new bool[2];
-        public bool[] PendingUnlockMessages = new bool[2];
-
-        /// <summary>
-        /// Each entry stays in 0..10 when changed through the volume menu item.
-        /// </summary>
-        public int[] Volumes = new int[4];
-
-        /// <summary>
-        /// Starts at 100.
-        /// </summary>
-        public int ScreenScale = 100;
-
-        public CStats Stats = new CStats();
-
-        /// <summary>
-        /// Copies element by element into this object's own arrays and copies the stats through
-        /// CStats.CopyFrom, so no array or stats object is shared with b.
-        /// </summary>
-        public void CopyFrom(CRuntimeData b)
-        {
-            JohnnyMaxLevel = b.JohnnyMaxLevel;
-            JennyTrainingMaxLevel = b.JennyTrainingMaxLevel;
-            JennyMaxLevel = b.JennyMaxLevel;
-
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
-            {
-                BestLives[levelIndex] = b.BestLives[levelIndex];
-                BestCoffees[levelIndex] = b.BestCoffees[levelIndex];
-                BestTimes[levelIndex] = b.BestTimes[levelIndex];
-            }
-
-            for (int unlockIndex = 0; unlockIndex < 2; unlockIndex++)
-            {
-                Unlocks[unlockIndex] = b.Unlocks[unlockIndex];
-                PendingUnlockMessages[unlockIndex] = b.PendingUnlockMessages[unlockIndex];
-            }
-
-            for (int volumeIndex = 0; volumeIndex < 4; volumeIndex++)
-            {
-                Volumes[volumeIndex] = b.Volumes[volumeIndex];
-            }
-
-            ScreenScale = b.ScreenScale;
-
-            Stats.CopyFrom(b.Stats);
-        }
-
-        /// <summary>
-        /// Checks the fields in declaration order and stops at the first difference. Null or any
-        /// other type is unequal.
-        /// </summary>
-        public override bool Equals(object obj)
-        {
-            CRuntimeData objData = obj as CRuntimeData;
-            if (objData == null)
-            {
-                return false;
-            }
-
-            if (JohnnyMaxLevel != objData.JohnnyMaxLevel)
-            {
-                return false;
-            }
-
-            if (JennyTrainingMaxLevel != objData.JennyTrainingMaxLevel)
-            {
-                return false;
-            }
-
-            if (JennyMaxLevel != objData.JennyMaxLevel)
-            {
-                return false;
-            }
-
-
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
-            {
-                if (BestLives[levelIndex] != objData.BestLives[levelIndex])
-                {
-                    return false;
-                }
-
-                if (BestCoffees[levelIndex] != objData.BestCoffees[levelIndex])
-                {
-                    return false;
-                }
-
-                if (BestTimes[levelIndex] != objData.BestTimes[levelIndex])
-                {
-                    return false;
-                }
-            }
-
-
-            for (int unlockIndex = 0; unlockIndex < 2; unlockIndex++)
-            {
-                if (Unlocks[unlockIndex] != objData.Unlocks[unlockIndex])
-                {
-                    return false;
-                }
-
-                if (PendingUnlockMessages[unlockIndex] != objData.PendingUnlockMessages[unlockIndex])
-                {
-                    return false;
-                }
-            }
-
-
-            for (int volumeIndex = 0; volumeIndex < 4; volumeIndex++)
-            {
-                if (Volumes[volumeIndex] != objData.Volumes[volumeIndex])
-                {
-                    return false;
-                }
-            }
-
-
-            if (ScreenScale != objData.ScreenScale)
-            {
-                return false;
-            }
-
-            return true;
-        }
-
-        public override int GetHashCode()
-        {
-            return base.GetHashCode();
-        }
-    }
+	static class CRuntimeState
+	{
+		public enum EGameMode
+		{
+			Johnny,
+			JennyTraining,
+			Jenny,
+		}
+
+		public static int Level = 0;
+
+		public static EGameMode GameMode = EGameMode.Johnny;
+
+		public static bool ReplayMode = false;
+
+		public static bool ShowFullTitle = true;
+
+		public const int NumLevels = 100;
+		public const int NumTrialLevels = 20;
+		public const int NumJennyTrainingLevels = 4;
+
+		public const int NumUnlocks = 2;
+		public const int NumVolumes = 4;		// sound, music, dsp?, voice?
+
+		// save data
+		public static CRuntimeData Data = new CRuntimeData();
+		private static CRuntimeData OldData = new CRuntimeData();
+
+		//
+		// index of unlocks
+		//
+		public const int JennyTrainingUnlock = 0;
+		public const int JennyGameUnlock = 1;
+
+		public static int JohnnyLastPlayedLevel = 0;
+		public static int JennyTrainingLastPlayedLevel = 0;
+		public static int JennyLastPlayedLevel = 0;
+
+		public const int NotSet = -10000000;
+
+		private const int SAVE_VERSION = 10;
+
+		private static int[] TempBestLives = new int[NumLevels];
+		private static int[] TempBestCoffees = new int[NumLevels];
+
+		public static bool[] LevelHasReplay = new bool[NumLevels];
+
+		//
+		// constructor
+		//
+		static CRuntimeState()
+		{
+			for (int i = 0; i < NumLevels; ++i) 
+			{
+				Data.BestLives[i] = 3;
+				Data.BestCoffees[i] = 0;
+				Data.BestTimes[i] = NotSet;
+
+				TempBestLives[i] = NotSet;
+				TempBestCoffees[i] = NotSet;
+
+				LevelHasReplay[i] = false;
+			}
+
+			for ( int i=0; i<NumUnlocks; ++i )
+			{
+				Data.Unlocks[i] = false;
+				Data.PendingUnlockMessages[i] = false;
+			}
+
+			// set up the file data to store audio settings values
+			SetVolume( 0, 9 );
+			SetVolume( 1, 9 );
+			// Slot 2 is written directly rather than through SetVolume, so no audio channel is
+			// touched for it.
+			Data.Volumes[2] = SAVE_VERSION;
+			// Slot 3 goes through SetVolume, so the voice channel is set to SAVE_VERSION / 10.0f,
+			// e.g. 10 gives 1.0.
+			SetVolume( 3, SAVE_VERSION );
+
+			// prepare last played levels
+			JohnnyLastPlayedLevel = Data.JohnnyMaxLevel;
+			JennyTrainingLastPlayedLevel = Data.JennyTrainingMaxLevel;
+			JennyLastPlayedLevel = Data.JennyMaxLevel;
+		}
+
+		internal static bool IsLevelCheckpoint()
+		{
+			// Checkpoints fall on every fifth level counting from one, so Level 4, 9, 14 and so
+			// on, and only in Johnny mode.
+			return GameMode == EGameMode.Johnny && ((Level+1) % 5 == 0);
+		}
+
+		internal static void UpdateJohnnyMaxLevel()
+		{
+			// The max level records the next level reached, so finishing Level 7 raises it to 8.
+			if (Data.JohnnyMaxLevel < Level + 1)
+			{
+				Data.JohnnyMaxLevel = Level + 1;
+			}
+
+			// Clamped to the last index, 99, so it can index the per-level arrays after finishing
+			// the final level.
+			if (Data.JohnnyMaxLevel > NumLevels-1)
+			{
+				Data.JohnnyMaxLevel = NumLevels-1;
+			}
+		}
+
+		/// <summary>
+		/// Returns true only when the max level was raised, which the caller can treat as a new
+		/// unlock.
+		/// </summary>
+		internal static bool UpdateJennyTrainingMaxLevel()
+		{
+			bool unlock = false;
+			if (Data.JennyTrainingMaxLevel < Level + 1 && Data.JennyTrainingMaxLevel < NumJennyTrainingLevels-1)
+			{
+				Data.JennyTrainingMaxLevel = Level + 1;
+				unlock = true;
+			}
+
+			if (Data.JennyTrainingMaxLevel > NumJennyTrainingLevels-1)
+			{
+				Data.JennyTrainingMaxLevel = NumJennyTrainingLevels-1;
+			}
+
+			return unlock;
+		}
+
+		internal static bool UpdateJennyMaxLevel()
+		{
+			bool unlock = false;
+			if (Data.JennyMaxLevel < Level + 1 && Data.JennyMaxLevel < NumLevels-1)
+			{
+				Data.JennyMaxLevel = Level + 1;
+				unlock = true;
+			}
+
+			if (Data.JennyMaxLevel > NumLevels-1)
+			{
+				Data.JennyMaxLevel = NumLevels-1;
+			}
+
+			return unlock;
+		}
+
+
+
+		internal static void UpdateLastPlayedLevelForMode()
+		{
+			switch( GameMode )
+			{
+				case EGameMode.Johnny:
+				{
+					JohnnyLastPlayedLevel = Level;
+					break;
+				}
+
+				case EGameMode.JennyTraining:
+				{
+					JennyTrainingLastPlayedLevel = Level;
+					break;
+				}
+
+				case EGameMode.Jenny:
+				{
+					JennyLastPlayedLevel = Level;
+					break;
+				}
+			}
+			
+		}
+
+		/// <summary>
+		/// Candidates are staged in the temp arrays and only reach Data when
+		/// ApplyBestLivesAndCoffees runs, so an abandoned attempt can be dropped with
+		/// ClearTempBestLivesAndCoffees.
+		/// </summary>
+		internal static void UpdateBestLivesAndCoffees( int lives, int coffees )
+		{
+			if (Level < 0 || Level >= NumLevels)
+			{
+				return;
+			}
+
+			// More lives always wins; equal lives are broken by more coffees.
+			if ( lives > Data.BestLives[Level] || (lives == Data.BestLives[Level] && coffees > Data.BestCoffees[Level]) )
+			{
+				TempBestLives[Level] = lives;
+				TempBestCoffees[Level] = coffees;
+			}
+		}
+
+		internal static void UpdateNextLevelBestLivesAndCoffees(int lives, int coffees)
+		{
+			if (Level+1 < 0 || Level+1 >= NumLevels)
+			{
+				return;
+			}
+
+			if (lives > Data.BestLives[Level+1] || (lives == Data.BestLives[Level+1] && coffees > Data.BestCoffees[Level+1]))
+			{
+				TempBestLives[Level+1] = lives;
+				TempBestCoffees[Level+1] = coffees;
+			}
+		}
+
+		internal static void ApplyBestLivesAndCoffees()
+		{
+			for (int i = 0; i < NumLevels; ++i )
+			{
+				// Only the coffees entry is tested because both temp arrays are always written
+				// together.
+				if (TempBestCoffees[i] != NotSet)
+				{
+					Data.BestLives[i] = TempBestLives[i];
+					Data.BestCoffees[i] = TempBestCoffees[i];
+
+					TempBestLives[i] = NotSet;
+					TempBestCoffees[i] = NotSet;
+				}
+			}
+		}
+
+		internal static void ClearTempBestLivesAndCoffees()
+		{
+			for (int i = 0; i < NumLevels; ++i) 
+			{
+				TempBestLives[i] = NotSet;
+				TempBestCoffees[i] = NotSet;
+			}	
+		}
+
+		internal static bool SetTime(int time)
+		{
+			if (Level < 0 || Level >= NumLevels)
+			{
+				return false;
+			}
+
+			// if the time is better, or it's never been set (NotSet), record the new best time.
+			if (time < Data.BestTimes[Level] || Data.BestTimes[Level] == NotSet)
+			{
+				Data.BestTimes[Level] = time;
+				return true;
+			}
+			return false;
+		}
+
+
+		internal static int BestTime()
+		{
+			if (Level < 0 || Level >= NumLevels)
+			{
+				return NotSet;
+			}
+
+			return Data.BestTimes[Level];
+		}
+
+		/// <summary>
+		/// An index already unlocked does not raise a second pending message.
+		/// </summary>
+		internal static void Unlock(int index)
+		{
+			if (index < 0 || index >= NumUnlocks)
+			{
+				return;
+			}
+
+			if (Data.Unlocks[index] == false)
+			{
+				Data.Unlocks[index] = true;
+				Data.PendingUnlockMessages[index] = true;
+			}
+		}
+
+
+		internal static bool AreUnlockMessagesPending()
+		{
+			foreach( bool b in Data.PendingUnlockMessages )
+			{
+				if ( b == true )
+					return true;
+			}
+			return false;
+		}
+
+		internal static int LevelForMode()
+		{
+			switch( GameMode )
+			{
+				case EGameMode.Johnny:
+				{
+					return Level;
+				}
+				case EGameMode.JennyTraining:
+				{
+					// Jenny training levels are offset by 200 so their numbering cannot collide
+					// with the 0 to 99 range of the other modes.
+					return Level + 200;
+				}
+				case EGameMode.Jenny:
+				{
+					return Level;
+				}
+				default:
+				{
+					return 0;
+				}
+			}
+		}
+
+		internal static int NumLevelsForMode()
+		{
+			switch( GameMode )
+			{
+				case EGameMode.Johnny:
+				{
+					return NumLevels;
+				}
+				case EGameMode.JennyTraining:
+				{
+					return NumJennyTrainingLevels;
+				}
+				case EGameMode.Jenny:
+				{
+					return NumLevels;
+				}
+				default:
+				{
+					return 0;
+				}
+			}
+		}
+
+		#region Save/Load
+		/// <summary>
+		/// The field order here must match Load exactly; the format has no tags, only SAVE_VERSION
+		/// at the front.
+		/// </summary>
+		internal static void Save(System.IO.FileStream stream)
+		{
+			System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream);		
+			
+			writer.Write(SAVE_VERSION);
+			writer.Write(Data.JohnnyMaxLevel);
+			writer.Write(Data.JennyTrainingMaxLevel);
+			writer.Write(Data.JennyMaxLevel);
+
+			for (int i = 0; i < NumLevels; ++i)
+			{
+				writer.Write(Data.BestLives[i]);
+				writer.Write(Data.BestCoffees[i]);
+				writer.Write(Data.BestTimes[i]);
+			}
+			
+			for (int i = 0; i < NumUnlocks; ++i)
+			{
+				writer.Write(Data.Unlocks[i]);
+				writer.Write(Data.PendingUnlockMessages[i]);
+			}
+
+			for (int i = 0; i < NumVolumes; ++i)
+			{
+				writer.Write(Data.Volumes[i]);
+			}
+
+			writer.Write(Data.ScreenScale);
+
+			Data.Stats.Save(writer);
+
+			writer.Close();
+
+			// copy data so next time we can see if it's changed.
+			OldData.CopyFrom(Data);
+		}
+
+		internal static void Load(System.IO.FileStream stream)
+		{
+			System.IO.BinaryReader reader = new System.IO.BinaryReader(stream);
+			int version = reader.ReadInt32();
+
+			// Any version below SAVE_VERSION throws; newer versions are read with this layout.
+			if (version < SAVE_VERSION)		// random failure to prevent loading of old versions (and fake data)
+			{
+				throw new Exception();
+			}
+
+			Data.JohnnyMaxLevel = reader.ReadInt32();
+			Data.JennyTrainingMaxLevel = reader.ReadInt32();
+			Data.JennyMaxLevel = reader.ReadInt32();
+
+			for (int i = 0; i < NumLevels; ++i)
+			{
+				Data.BestLives[i] = reader.ReadInt32();
+				Data.BestCoffees[i] = reader.ReadInt32();
+				Data.BestTimes[i] = reader.ReadInt32();
+
+				// the game shouldn't behave correctly with a value lower than 3 (e.g. it assumes there will be self brewed coffees)
+				// maybe this should be robust, but it doesn't add that much to version check, for someone hacking their save.
+				if (Data.BestLives[i] < 3)
+				{
+					Data.BestLives[i] = 3;
+					Data.BestCoffees[i] = 0;
+				}
+			}
+			for (int i = 0; i < NumUnlocks; ++i)
+			{
+				Data.Unlocks[i] = reader.ReadBoolean();
+				Data.PendingUnlockMessages[i] = reader.ReadBoolean();
+			}
+			for (int i = 0; i < NumVolumes; ++i)
+			{
+				int volume = reader.ReadInt32();
+				// Volumes go through SetVolume so the loaded levels are applied to the audio
+				// channels immediately.
+				SetVolume(i, volume);
+			}
+
+			Data.ScreenScale = reader.ReadInt32();
+
+			Data.Stats.Load(reader);
+
+			reader.Close();
+
+			// Last-played levels restart at each mode's furthest level after loading.
+			JohnnyLastPlayedLevel = Data.JohnnyMaxLevel;
+			JennyTrainingLastPlayedLevel = Data.JennyTrainingMaxLevel;
+			JennyLastPlayedLevel = Data.JennyMaxLevel;
+
+			OldData.CopyFrom(Data);
+		}
+
+
+		//
+		// if the data differs from the last saved or loaded data, begin a save. 
+		//	
+		public static void StartSaveIfNecessary(bool checkStats)
+		{
+			// The snapshot is copied before the save starts, so a save already in progress is not
+			// triggered again by the same data.
+			if (!OldData.Equals(Data))
+			{
+				OldData.CopyFrom(Data);
+				// start thread save
+				CSaveSystem.Instance.BeginSave();
+			}
+			else if (checkStats)
+			{
+				if (!OldData.Stats.Equals(Data.Stats))
+				{
+					OldData.CopyFrom(Data);
+					// start thread save
+					CSaveSystem.Instance.BeginSave();
+				}
+			}
+		}
+
+		//
+		// save that saves the current level's replay.
+		//
+		internal static void StartSaveWithReplay(DALRIRENRebirth.Extras.CReplay replay)
+		{
+			if (!OldData.Equals(Data))
+			{
+				OldData.CopyFrom(Data);
+			}
+
+			// Level is used as an index without a range check, so it must be between 0 and
+			// NumLevels-1 here.
+			LevelHasReplay[Level] = true;
+			CSaveSystem.Instance.BeginSave(replay, Level);
+		}
+
+		#endregion
+
+		//
+		// adjust the volume setting.
+		//
+		public static void SetVolume( int index, int volume )
+		{
+			Data.Volumes[index] = volume;
+
+			if (index == 0)
+			{
+				// Settings are stored on a 0 to 10 style scale and passed as a fraction, e.g. 9
+				// becomes 0.9.
+				CAudio.Instance.SetSoundVolume(volume / 10.0f);
+			}
+			if (index == 1)
+			{
+				CAudio.Instance.SetMusicVolume(volume / 10.0f);
+			}
+			if (index == 3)
+			{
+				CAudio.Instance.SetVoiceVolume(volume / 10.0f);
+			}
+		}
+
+		#region Replays
+		//
+		// for level select, build a list of existing replays
+		//
+		public static void BuildReplayListFromFiles()
+		{
+			CSaveSystem.Instance.CheckReplayExistence( ref LevelHasReplay, NumLevels );
+		}
+		
+		internal static bool GetLevelHasReplay( int level )
+		{
+			if (level < 0 || level >= NumLevels)
+			{
+				return false;
+			}
+				
+			return LevelHasReplay[level];
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Restores stats to the last saved or loaded snapshot, discarding changes made since.
+		/// </summary>
+		internal static void UndoStatsChanges()
+		{
+			Data.Stats.CopyFrom( OldData.Stats );
+		}
+	}
 }
