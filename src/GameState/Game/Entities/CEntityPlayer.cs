@@ -33,10 +33,6 @@ namespace DALRIREN.GameState.Game.Entities
         public const int PLAYER_JUMP_YA = -80;
         public const int PLAYER_JUMP_TIME = 6;
 
-        /// <summary>
-        /// 1024 + 256 = 1280. Also used as the step cap in every back-out loop, so no loop runs
-        /// more than 1280 steps.
-        /// </summary>
         public const int PLAYER_HOTHOTCOALS_V = 1024 + 256;
 
         public const int PLAYER_HOTCOALS_TIMER = 90;
@@ -368,7 +364,7 @@ namespace DALRIREN.GameState.Game.Entities
                                 if (xv > 0)
                                 {
                                     if (world.checkCollision(
-                                        x - PLAYER_COLLISION_HALFWIDTH - PLAYER_RUN_STARTFRAME, y - PLAYER_COLLISION_HALFHEIGHT,
+                                        x - PLAYER_COLLISION_HALFWIDTH - 200, y - PLAYER_COLLISION_HALFHEIGHT,
                                         ECollisionType.eCollisionTypeNormal, this))
                                     {
                                         xv = 0;
@@ -386,7 +382,7 @@ namespace DALRIREN.GameState.Game.Entities
                                 if (xv < 0)
                                 {
                                     if (world.checkCollision(
-                                        x + PLAYER_COLLISION_HALFWIDTH + PLAYER_RUN_STARTFRAME, y - PLAYER_COLLISION_HALFHEIGHT,
+                                        x + PLAYER_COLLISION_HALFWIDTH + 200, y - PLAYER_COLLISION_HALFHEIGHT,
                                         ECollisionType.eCollisionTypeNormal, this))
                                     {
                                         xv = 0;
@@ -490,7 +486,7 @@ namespace DALRIREN.GameState.Game.Entities
                                 while (world.checkWidthCollision(x, y + PLAYER_HEADHEIGHT1, PLAYER_COLLISION_HALFWIDTH - 100))
                                 {
                                     count++;
-                                    if (count >= PLAYER_HOTHOTCOALS_V)
+                                    if (count >= 1280)
                                     {
                                         y = oldY;
                                         break;
@@ -507,7 +503,7 @@ namespace DALRIREN.GameState.Game.Entities
                                 while (world.checkWidthCollision(x, y + PLAYER_HEADHEIGHT2, PLAYER_COLLISION_HALFWIDTH - 100))
                                 {
                                     count++;
-                                    if (count >= PLAYER_HOTHOTCOALS_V)
+                                    if (count >= 1280)
                                     {
                                         y = oldY;
                                         break;
@@ -530,7 +526,7 @@ namespace DALRIREN.GameState.Game.Entities
                                 while (world.checkWidthCollision(x, y, PLAYER_COLLISION_HALFWIDTH - 100))
                                 {
                                     count++;
-                                    if (count >= PLAYER_HOTHOTCOALS_V)
+                                    if (count >= 1280)
                                     {
                                         y = oldY;
                                         break;
@@ -737,7 +733,7 @@ namespace DALRIREN.GameState.Game.Entities
                                             // window stops the same wall being jumped from again
                                             // at once.
                                             world.particleSystem.AddParticle(world.particleWallJump, 1,
-                                                x / 100 + (direction ? 12 : -12), 0.0f, y / 100 - PLAYER_CROUCH_FRAMESPEED, 0.0f,
+                                                x / 100 + (direction ? 12 : -12), 0.0f, y / 100 - 20, 0.0f,
                                                 0.0f, 0.0f, 0.0f, 0.0f,
                                                 0.0f, 0.0f);
                                             wallJumpTime = 0;
@@ -967,20 +963,20 @@ namespace DALRIREN.GameState.Game.Entities
                                         {
                                             crouching = false;
 
-                                            // Ground acceleration: each frame adds run_slowdown
+                                            // Ground acceleration: each frame adds run_speedup
                                             // (300, or 10 on ice) toward the input direction,
-                                            // capped at run_speedup (300, or 150 while holding).
+                                            // capped at run_speed (300, or 150 while holding).
                                             // Starting from a push, the speed is snapped straight
                                             // to the cap.
+                                            int run_speed = PLAYER_RUN_SPEED;
                                             int run_speedup = PLAYER_RUN_SPEEDUP;
-                                            int run_slowdown = PLAYER_RUN_SPEED;
                                             if (world.GetCollisionMaterial() == 2)
                                             {
-                                                run_slowdown = PLAYER_ICE_SPEEDUP;
+                                                run_speedup = PLAYER_ICE_SPEEDUP;
                                             }
                                             if (holding)
                                             {
-                                                run_speedup >>= 1;
+                                                run_speed >>= 1;
                                             }
 
                                             if (Core.CInput.Instance.PlayerState.right.down)
@@ -989,16 +985,16 @@ namespace DALRIREN.GameState.Game.Entities
                                                 // Speed above the cap (after a roll, for example) is
                                                 // not increased. The friction below then brings it
                                                 // back down.
-                                                if (xv <= run_speedup)
+                                                if (xv <= run_speed)
                                                 {
-                                                    xv += run_slowdown;
+                                                    xv += run_speedup;
                                                     if ((pushing > 0) && (!pushingDirection))
                                                     {
-                                                        xv = run_speedup;
+                                                        xv = run_speed;
                                                     }
-                                                    if (xv > run_speedup)
+                                                    if (xv > run_speed)
                                                     {
-                                                        xv = run_speedup;
+                                                        xv = run_speed;
                                                     }
                                                 }
                                                 direction = false;
@@ -1006,16 +1002,16 @@ namespace DALRIREN.GameState.Game.Entities
                                             else if (Core.CInput.Instance.PlayerState.left.down)
                                             {
                                                 canPush = true;
-                                                if (xv >= -run_speedup)
+                                                if (xv >= -run_speed)
                                                 {
-                                                    xv -= run_slowdown;
+                                                    xv -= run_speedup;
                                                     if ((pushing > 0) && (pushingDirection))
                                                     {
-                                                        xv = -run_speedup;
+                                                        xv = -run_speed;
                                                     }
-                                                    if (xv < -run_speedup)
+                                                    if (xv < -run_speed)
                                                     {
-                                                        xv = -run_speedup;
+                                                        xv = -run_speed;
                                                     }
                                                 }
                                                 direction = true;
@@ -1038,13 +1034,13 @@ namespace DALRIREN.GameState.Game.Entities
                                         normalSpeed = true;
                                     }
 
-                                    int run_speedup2 = PLAYER_RUN_SPEEDUP;
+                                    int run_speed2 = PLAYER_RUN_SPEED;
                                     if (holding)
                                     {
-                                        run_speedup2 >>= 1;
+                                        run_speed2 >>= 1;
                                     }
 
-                                    if ((normalSpeed) || (xv > run_speedup2) || (xv < -run_speedup2))
+                                    if ((normalSpeed) || (xv > run_speed2) || (xv < -run_speed2))
                                     {
                                         if (xv > 0)
                                         {
@@ -1088,7 +1084,7 @@ namespace DALRIREN.GameState.Game.Entities
                                             frame = PLAYER_RESTART_STARTFRAME;
                                             
                                         }
-                                        frame += 15;
+                                        frame += PLAYER_RESTART_FRAMESPEED;
                                         if (frame >= PLAYER_ROLLING_STARTFRAME)
                                         {
                                             frame = PLAYER_RESTART_STARTFRAME;
@@ -1117,7 +1113,7 @@ namespace DALRIREN.GameState.Game.Entities
                                                 frame = PLAYER_HOLDING_STARTFRAME;
 
                                             }
-                                            frame += 15;
+                                            frame += PLAYER_HOLDING_FRAMESPEED;
                                             if (frame >= PLAYER_RESTART_STARTFRAME)
                                             {
                                                 frame = PLAYER_HOLDING_STARTFRAME;
@@ -1162,7 +1158,7 @@ namespace DALRIREN.GameState.Game.Entities
                                         {
                                             frame = PLAYER_PUSH_STARTFRAME;
                                         }
-                                        frame += 10;
+                                        frame += PLAYER_PUSH_FRAMESPEED;
                                         if (frame >= PLAYER_YAY_STARTFRAME)
                                         {
                                             frame = PLAYER_PUSH_STARTFRAME;
@@ -1526,11 +1522,11 @@ namespace DALRIREN.GameState.Game.Entities
             }
 
             // Collect checks run last, after movement, at both sides of the body and at two
-            // heights (200 and 400 above the feet).
-            world.checkCollision(x - PLAYER_COLLISION_HALFWIDTH, y - PLAYER_PUSH_STARTFRAME, ECollisionType.eCollisionTypeCollect);
-            world.checkCollision(x - PLAYER_COLLISION_HALFWIDTH, y - PLAYER_PUSH_STARTFRAME * 2, ECollisionType.eCollisionTypeCollect);
-            world.checkCollision(x + PLAYER_COLLISION_HALFWIDTH, y - PLAYER_PUSH_STARTFRAME, ECollisionType.eCollisionTypeCollect);
-            world.checkCollision(x + PLAYER_COLLISION_HALFWIDTH, y - PLAYER_PUSH_STARTFRAME * 2, ECollisionType.eCollisionTypeCollect);
+            // heights (2000 and 4000 above the feet).
+            world.checkCollision(x - PLAYER_COLLISION_HALFWIDTH, y - 2000, ECollisionType.eCollisionTypeCollect);
+            world.checkCollision(x - PLAYER_COLLISION_HALFWIDTH, y - 4000, ECollisionType.eCollisionTypeCollect);
+            world.checkCollision(x + PLAYER_COLLISION_HALFWIDTH, y - 2000, ECollisionType.eCollisionTypeCollect);
+            world.checkCollision(x + PLAYER_COLLISION_HALFWIDTH, y - 4000, ECollisionType.eCollisionTypeCollect);
 
             midUpdate = false;
         }
@@ -1601,14 +1597,14 @@ namespace DALRIREN.GameState.Game.Entities
                 {
                     int count = 0;
                     mat = world.GetCollisionMaterial();
-                    // Gives up after PLAYER_HOTHOTCOALS_V steps (1280) and restores the original
+                    // Gives up after 1280 steps and restores the original
                     // x. This keeps a player buried inside geometry from being dragged a long way
                     // or spinning forever, but it leaves the overlap unresolved.
                     while (world.checkHeightCollision(x + PLAYER_COLLISION_HALFWIDTH, y, PLAYER_COLLISION_HALFHEIGHT, PLAYER_COLLISION_HEIGHTOFFSET))
                     {
                         x -= COLLISION_STEP;
                         count++;
-                        if (count >= PLAYER_HOTHOTCOALS_V)
+                        if (count >= 1280)
                         {
                             x = oldX;
                             break;
@@ -1636,7 +1632,7 @@ namespace DALRIREN.GameState.Game.Entities
                     {
                         x += COLLISION_STEP;
                         count++;
-                        if (count >= PLAYER_HOTHOTCOALS_V)
+                        if (count >= 1280)
                         {
                             x = oldX;
                             break;
@@ -1708,7 +1704,7 @@ namespace DALRIREN.GameState.Game.Entities
                 // The hit box for explosions and player checks is 3200 wide (±1600 around x) and
                 // 5600 tall, ending just above the feet. A point exactly at y does not count,
                 // because the upper bound is exclusive.
-                if ((checkX >= x - PLAYER_COLLISION_HALFWIDTH * 2) && (checkY >= y - PLAYER_COLLISION_HALFHEIGHT * 4) && (checkX < x + PLAYER_COLLISION_HALFWIDTH * 2) && (checkY < y))
+                if ((checkX >= x - CHECK_COLLISION_WIDTH) && (checkY >= y - CHECK_COLLISION_HEIGHT) && (checkX < x + CHECK_COLLISION_WIDTH) && (checkY < y))
                 {
                     explodable = true;
                 }
@@ -1716,7 +1712,7 @@ namespace DALRIREN.GameState.Game.Entities
                 {
                     int wX = wrappedX();
                     int wY = wrappedY();
-                    if ((checkX >= wX - PLAYER_COLLISION_HALFWIDTH * 2) && (checkY >= wY - PLAYER_COLLISION_HALFHEIGHT * 4) && (checkX < wX + PLAYER_COLLISION_HALFWIDTH * 2) && (checkY < wY))
+                    if ((checkX >= wX - CHECK_COLLISION_WIDTH) && (checkY >= wY - CHECK_COLLISION_HEIGHT) && (checkX < wX + CHECK_COLLISION_WIDTH) && (checkY < wY))
                     {
                         explodable = true;
                     }
@@ -1732,7 +1728,7 @@ namespace DALRIREN.GameState.Game.Entities
 
             if (collisionType == ECollisionType.eCollisionTypePlayerCheck)
             {
-                if ((checkX >= x - PLAYER_COLLISION_HALFWIDTH * 2) && (checkY >= y - PLAYER_COLLISION_HALFHEIGHT * 4) && (checkX < x + PLAYER_COLLISION_HALFWIDTH * 2) && (checkY < y))
+                if ((checkX >= x - CHECK_COLLISION_WIDTH) && (checkY >= y - CHECK_COLLISION_HEIGHT) && (checkX < x + CHECK_COLLISION_WIDTH) && (checkY < y))
                 {
                     return true;
                 }
@@ -1740,7 +1736,7 @@ namespace DALRIREN.GameState.Game.Entities
                 {
                     int wX = wrappedX();
                     int wY = wrappedY();
-                    if ((checkX >= wX - PLAYER_COLLISION_HALFWIDTH * 2) && (checkY >= wY - PLAYER_COLLISION_HALFHEIGHT * 4) && (checkX < wX + PLAYER_COLLISION_HALFWIDTH * 2) && (checkY < wY))
+                    if ((checkX >= wX - CHECK_COLLISION_WIDTH) && (checkY >= wY - CHECK_COLLISION_HEIGHT) && (checkX < wX + CHECK_COLLISION_WIDTH) && (checkY < wY))
                     {
                         return true;
                     }
@@ -1759,7 +1755,7 @@ namespace DALRIREN.GameState.Game.Entities
             // the feet, so it covers the head region and not the feet.
             if ((collisionType == ECollisionType.eCollisionTypeFloor) && (state == EPlayerState.ePlayerStateGround))
             {
-                if ((checkX >= x - PLAYER_COLLISION_HALFWIDTH * 2) && (checkY >= y - CHECK_COLLISION_HEIGHT_FULL) && (checkX < x + PLAYER_COLLISION_HALFWIDTH * 2) && (checkY < y - (CHECK_COLLISION_BOTTOM_HEIGHT)))
+                if ((checkX >= x - CHECK_COLLISION_WIDTH) && (checkY >= y - CHECK_COLLISION_HEIGHT_FULL) && (checkX < x + CHECK_COLLISION_WIDTH) && (checkY < y - (CHECK_COLLISION_BOTTOM_HEIGHT)))
                 {
                     return true;
                 }
@@ -1767,7 +1763,7 @@ namespace DALRIREN.GameState.Game.Entities
                 {
                     int wX = wrappedX();
                     int wY = wrappedY();
-                    if ((checkX >= wX - PLAYER_COLLISION_HALFWIDTH * 2) && (checkY >= wY - CHECK_COLLISION_HEIGHT_FULL) && (checkX < wX + PLAYER_COLLISION_HALFWIDTH * 2) && (checkY < wY - (CHECK_COLLISION_BOTTOM_HEIGHT)))
+                    if ((checkX >= wX - CHECK_COLLISION_WIDTH) && (checkY >= wY - CHECK_COLLISION_HEIGHT_FULL) && (checkX < wX + CHECK_COLLISION_WIDTH) && (checkY < wY - (CHECK_COLLISION_BOTTOM_HEIGHT)))
                     {
                         return true;
                     }
@@ -1801,7 +1797,7 @@ namespace DALRIREN.GameState.Game.Entities
                 {
                     // The strict inequalities exclude the exact box edges, so a hit right at x ±
                     // 800 misses.
-                    if ((checkX < x + PLAYER_COLLISION_HALFWIDTH) && (checkX > x - PLAYER_COLLISION_HALFWIDTH) && (checkY < y - PLAYER_RUN_STARTFRAME) && (checkY > y - 4800))
+                    if ((checkX < x + PLAYER_COLLISION_HALFWIDTH) && (checkX > x - PLAYER_COLLISION_HALFWIDTH) && (checkY < y - 200) && (checkY > y - 4800))
                     {
                         state = EPlayerState.ePlayerStateDead;
                         frame = PLAYER_DEAD_STARTFRAME;
@@ -1810,7 +1806,7 @@ namespace DALRIREN.GameState.Game.Entities
                 }
                 else
                 {
-                    if ((checkX < x + PLAYER_COLLISION_HALFWIDTH) && (checkX > x - PLAYER_COLLISION_HALFWIDTH) && (checkY < y - PLAYER_RUN_STARTFRAME) && (checkY > y - 2400))
+                    if ((checkX < x + PLAYER_COLLISION_HALFWIDTH) && (checkX > x - PLAYER_COLLISION_HALFWIDTH) && (checkY < y - 200) && (checkY > y - 2400))
                     {
                         state = EPlayerState.ePlayerStateDead;
                         frame = PLAYER_DEAD_STARTFRAME;
@@ -1898,7 +1894,7 @@ namespace DALRIREN.GameState.Game.Entities
 
                 // Guards the array index. The per-level death tally stops counting once the level
                 // is marked completed.
-                if ((CRuntimeState.Level >= 0) && (CRuntimeState.Level < 100))
+                if ((CRuntimeState.Level >= 0) && (CRuntimeState.Level < CRuntimeState.NumLevels))
                 {
                     if (!CRuntimeState.Data.Stats.LevelCompleted[CRuntimeState.Level])
                     {
