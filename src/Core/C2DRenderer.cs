@@ -272,14 +272,14 @@ namespace DALRIREN.Core
             positionY = (int)positionY;
 
             Vector2 frameSize;
-            frameSize.X = (int)((float)frameSizeX * sizeScale);
-            frameSize.Y = (int)((float)frameSizeY * sizeScale);
+            frameSize.X = (int)(frameSizeX * sizeScale);
+            frameSize.Y = (int)(frameSizeY * sizeScale);
 
             // A frame wider than the texture makes this zero and the modulo below throws.
-            int numPerRow = (int)(texture.Width) / (int)frameSize.X;
+            int numPerRow = texture.Width / (int)frameSize.X;
 
-            int frameX = (int)(frame % numPerRow);
-            int frameY = (int)(frame / numPerRow);
+            int frameX = frame % numPerRow;
+            int frameY = frame / numPerRow;
 
             destination.X = (int)(positionX);
             destination.Y = (int)(positionY);
@@ -310,13 +310,13 @@ namespace DALRIREN.Core
             positionY = (int)positionY;
 
             Vector2 frameSize;
-            frameSize.X = (int)((float)frameSizeX * sizeScale);
-            frameSize.Y = (int)((float)frameSizeY * sizeScale);
+            frameSize.X = (int)(frameSizeX * sizeScale);
+            frameSize.Y = (int)(frameSizeY * sizeScale);
 
-            int numPerRow = (int)(texture.Width) / (int)frameSize.X;
+            int numPerRow = texture.Width / (int)frameSize.X;
 
-            int frameX = (int)(frame % numPerRow);
-            int frameY = (int)(frame / numPerRow);
+            int frameX = frame % numPerRow;
+            int frameY = frame / numPerRow;
 
             destination.X = (int)(positionX);
             destination.Y = (int)(positionY);
@@ -337,13 +337,13 @@ namespace DALRIREN.Core
             positionY = (int)positionY;
 
             Vector2 frameSize;
-            frameSize.X = (int)((float)frameSizeX * sizeScale);
-            frameSize.Y = (int)((float)frameSizeY * sizeScale);
+            frameSize.X = (int)(frameSizeX * sizeScale);
+            frameSize.Y = (int)(frameSizeY * sizeScale);
 
-            int numPerRow = (int)(texture.Width) / (int)frameSize.X;
+            int numPerRow = texture.Width / (int)frameSize.X;
 
-            int frameX = (int)(frame % numPerRow);
-            int frameY = (int)(frame / numPerRow);
+            int frameX = frame % numPerRow;
+            int frameY = frame / numPerRow;
 
             destination.X = (int)(positionX);
             destination.Y = (int)(positionY);
@@ -369,13 +369,13 @@ namespace DALRIREN.Core
             positionY = (int)positionY;
 
             Vector2 frameSize;
-            frameSize.X = (int)((float)frameSizeX * sizeScale);
-            frameSize.Y = (int)((float)frameSizeY * sizeScale);
+            frameSize.X = (int)(frameSizeX * sizeScale);
+            frameSize.Y = (int)(frameSizeY * sizeScale);
 
-            int numPerRow = (int)(texture.Width) / (int)frameSize.X;
+            int numPerRow = texture.Width / (int)frameSize.X;
 
-            int frameX = (int)(frame % numPerRow);
-            int frameY = (int)(frame / numPerRow);
+            int frameX = frame % numPerRow;
+            int frameY = frame / numPerRow;
 
             destination.X = (int)(positionX);
             destination.Y = (int)(positionY);
@@ -403,13 +403,13 @@ namespace DALRIREN.Core
             positionY = (int)positionY + (frameSizeY / 2.0f);
 
             Vector2 frameSize;
-            frameSize.X = (int)((float)frameSizeX * sizeScale);
-            frameSize.Y = (int)((float)frameSizeY * sizeScale);
+            frameSize.X = (int)(frameSizeX * sizeScale);
+            frameSize.Y = (int)(frameSizeY * sizeScale);
 
-            int numPerRow = (int)(texture.Width) / (int)frameSize.X;
+            int numPerRow = texture.Width / (int)frameSize.X;
 
-            int frameX = (int)(frame % numPerRow);
-            int frameY = (int)(frame / numPerRow);
+            int frameX = frame % numPerRow;
+            int frameY = frame / numPerRow;
 
             position.X = (int)(positionX);
             position.Y = (int)(positionY);

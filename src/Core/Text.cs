@@ -133,7 +133,7 @@ namespace DALRIREN.Core
             //Attributes
             XmlElement root = doc.DocumentElement;
 
-            m_Texture = (Texture2D)content.Load<Texture2D>(root.GetAttribute("Texture"));
+            m_Texture = content.Load<Texture2D>(root.GetAttribute("Texture"));
 
             m_FrameWidth = int.Parse(root.GetAttribute("FrameWidth"));
             m_FrameHeight = int.Parse(root.GetAttribute("FrameHeight"));

@@ -19,21 +19,15 @@ namespace DALRIRENRebirth
             {
                 if (arg.StartsWith("width-"))
                 {
-                    string widthStr = arg.Remove(0, 6);
-
-                    screenWidth = int.Parse(widthStr);
+                    screenWidth = int.Parse(arg.Remove(0, 6));
                 }
                 else if (arg.StartsWith("height-"))
                 {
-                    string heightStr = arg.Remove(0, 7);
-
-                    screenHeight = int.Parse(heightStr);
+                    screenHeight = int.Parse(arg.Remove(0, 7));
                 }
                 else if (arg.StartsWith("fullscreen-"))
                 {
-                    string fullscreenStr = arg.Remove(0, 11);
-
-                    int isFullscreenInt = int.Parse(fullscreenStr);
+                    int isFullscreenInt = int.Parse(arg.Remove(0, 11));
 
                     if (isFullscreenInt > 0)
                     {
