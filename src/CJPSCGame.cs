@@ -55,7 +55,7 @@ namespace DALRIREN
 			{
 				// Only the Milliseconds part is read, and the step is capped at 0.05 s, so long
 				// stalls do not make huge jumps.
-				this.elapsedTime = 0.001f * (float)gameTime.ElapsedGameTime.Milliseconds;
+				this.elapsedTime = 0.001f * gameTime.ElapsedGameTime.Milliseconds;
 				if (this.elapsedTime > 0.05f)
 				{
 					this.elapsedTime = 0.05f;
@@ -189,7 +189,7 @@ namespace DALRIREN
 		{
 			float screenWidth = C2DRenderer.ScreenWidth;
 			float screenHeight = C2DRenderer.ScreenHeight;
-			Matrix identity = Matrix.Identity;
+			Matrix transform = Matrix.Identity;
 			float screenAspect = screenWidth / screenHeight;
 			float desiredAspect = desiredWidth / desiredHeight;
 			// Wider screens fill the height and get side bars; taller ones fill the width and get
@@ -198,16 +198,16 @@ namespace DALRIREN
 			{
 				float scale = screenHeight / desiredHeight;
 				float offset = (screenWidth - desiredWidth * scale) * 0.5f;
-				identity = Matrix.CreateScale(scale, scale, 1f) * Matrix.CreateTranslation(offset, 0f, 0f);
+				transform = Matrix.CreateScale(scale, scale, 1f) * Matrix.CreateTranslation(offset, 0f, 0f);
 			}
 			else
 			{
-				float scale2 = screenWidth / desiredWidth;
-				float offset2 = (screenHeight - desiredHeight * scale2) * 0.5f;
-				identity = Matrix.CreateScale(scale2, scale2, 1f) * Matrix.CreateTranslation(0f, offset2, 0f);
+				float scale = screenWidth / desiredWidth;
+				float offset = (screenHeight - desiredHeight * scale) * 0.5f;
+				transform = Matrix.CreateScale(scale, scale, 1f) * Matrix.CreateTranslation(0f, offset, 0f);
 			}
 			// Horizontal aspect squash is applied last, after the letterbox fit.
-			return identity * Matrix.CreateScale(C2DRenderer.AspectSquash, 1f, 1f);
+			return transform * Matrix.CreateScale(C2DRenderer.AspectSquash, 1f, 1f);
 		}
 
 		/// <summary>
@@ -217,11 +217,11 @@ namespace DALRIREN
 		{
 			float screenWidth = C2DRenderer.ScreenWidth;
 			float screenHeight = C2DRenderer.ScreenHeight;
-			Matrix identity = Matrix.Identity;
+			Matrix transform = Matrix.Identity;
 			float scale = screenHeight / desiredHeight;
 			float offset = (screenWidth - desiredWidth * scale) * 0.5f;
-			identity = Matrix.CreateScale(scale) * Matrix.CreateTranslation(offset, 0f, 0f);
-			return identity * Matrix.CreateScale(C2DRenderer.AspectSquash, 1f, 1f);
+			transform = Matrix.CreateScale(scale) * Matrix.CreateTranslation(offset, 0f, 0f);
+			return transform * Matrix.CreateScale(C2DRenderer.AspectSquash, 1f, 1f);
 		}
 
 		public PlayerIndex GetCurrentPlayerIndex()

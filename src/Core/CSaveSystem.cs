@@ -220,11 +220,11 @@ namespace DALRIREN.Core
 
             if( !m_SaveComplete || m_SaveDisplayTimer > 0 )
             {
-                // l compares the screen's aspect ratio to 16:9, so that the save icon stays 576
-                // units left of centre in the scaled space.
-                float l = (float)C2DRenderer.ScreenWidth / (float)C2DRenderer.ScreenHeight;
-                l /= ( 1280.0f / 720.0f );
-                float x = 640.0f - 576.0f * l;
+                // aspectScale compares the screen's aspect ratio to 16:9, so that the save icon stays
+                // 576 units left of centre in the scaled space.
+                float aspectScale = (float)C2DRenderer.ScreenWidth / (float)C2DRenderer.ScreenHeight;
+                aspectScale /= ( 1280.0f / 720.0f );
+                float x = 640.0f - 576.0f * aspectScale;
                 C2DRenderer.DrawSprite( m_SaveIcon, x, 550 );
                 m_Font.Draw( CLanguage.Instance.GetString( 62 ), (int)x + 128, 590, 0.0f, 0.0f, m_TextTimer );
             }

@@ -200,7 +200,7 @@ namespace DALRIREN.Extras
             }
         }
 
-        internal void DrawOffset(int x, int y)
+        internal void SetDrawOffset(int x, int y)
         {
             drawOffsetX = x;
             drawOffsetY = y;

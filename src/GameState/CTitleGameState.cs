@@ -131,7 +131,7 @@ namespace DALRIREN.GameState
             letters.Add(704, 448, 1000, 0, 2, 2);
             letters.Add(768, 448, 1000, 13, 2, 0);
             letters.Add(832, 448, 1000, 18, 2, 1);
-            letters.DrawOffset(104, -64);
+            letters.SetDrawOffset(104, -64);
             // Offsets apply to the whole block of letters so the positions above can stay in one
             // layout space.
             letters.SetOffsets(256, 128, 7);
