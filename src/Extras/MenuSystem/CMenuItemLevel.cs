@@ -106,9 +106,9 @@ namespace DALRIREN.Extras.MenuSystem
 
             m_System.Font.Draw(CLanguage.Instance.GetString(15) + " " + m_Level.ToString(), (int)x - 256 + 192, (int)y + 40 + (int)m_YOffset, 0.5f, 0.5f);
 
-            // The second panel appears when lives are recorded or a time other than the -10000000
+            // The second panel appears when lives are recorded or a time other than the NotSet
             // marker exists; lives take priority over time.
-            if (m_Lives >= 0 || m_Time != -10000000)
+            if (m_Lives >= 0 || m_Time != DALRIREN.GameState.CRuntimeState.NotSet)
             {
                 C2DRenderer.DrawSprite(m_System.BackingTexture, x - 256 + 392, y + m_YOffset, 1, 512, 128, col);
 

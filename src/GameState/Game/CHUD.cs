@@ -71,9 +71,9 @@ namespace DALRIREN.GameState.Game
             lives = 0;
             level = 0;
             time = 0;
-            // -10000000 marks "no best time"; Draw and TimeFormat both check for this exact value,
-            // so it must never be a real time.
-            bestTime = (int)( -10000000 );
+            // CRuntimeState.NotSet marks "no best time"; Draw and TimeFormat both check for this
+            // exact value, so it must never be a real time.
+            bestTime = CRuntimeState.NotSet;
             timerActive = false;
             width = 1280;
 
@@ -366,7 +366,7 @@ namespace DALRIREN.GameState.Game
                     C2DRenderer.DrawSprite( iconsTexture, 4, (float)(int)aY, 2, 128, 64, false );
                     font.Draw( TimeFormat( time ), 58, 16 + (int)aY );
 
-                    if( bestTime != -10000000 )
+                    if( bestTime != CRuntimeState.NotSet )
                     {
                         C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)aY, 3, 128, 64, false );
                         font.Draw( TimeFormat( bestTime ), 58, 64 + (int)aY );
@@ -377,7 +377,7 @@ namespace DALRIREN.GameState.Game
                     C2DRenderer.DrawSprite( iconsTexture, 4, (float)(int)aY, 4, 128, 64, false );
                     font.Draw( TimeFormat( time ), 58, 16 + (int)aY );
 
-                    if( bestTime != -10000000 )
+                    if( bestTime != CRuntimeState.NotSet )
                     {
                         C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)aY, 3, 128, 64, false );
                         font.Draw( TimeFormat( bestTime ), 58, 64 + (int)aY );
@@ -408,7 +408,7 @@ namespace DALRIREN.GameState.Game
 
         public static String TimeFormat( int time )
         {
-            if( time == (int)( -10000000 ) ) return "";
+            if( time == CRuntimeState.NotSet ) return "";
 
             int colourTime = Math.Abs( time );
             // time is in 1/60 s frames. The format is minutes'seconds"hundredths; for example,
