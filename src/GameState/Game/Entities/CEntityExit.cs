@@ -22,7 +22,7 @@ namespace DALRIREN.GameState.Game.Entities
 			{
 				// An open exit starts at 1500, which is frame 15, the start of the looping open
 				// animation.
-				this.frame = 1500;
+				this.frame = EXIT_OPEN_ENDFRAME;
 			}
 			if (CRuntimeState.IsLevelCheckpoint())
 			{
@@ -43,16 +43,16 @@ namespace DALRIREN.GameState.Game.Entities
 			{
 				if (this.closedAnimReversed)
 				{
-					this.frame -= 15;
-					if (this.frame < 0)
+					this.frame -= EXIT_CLOSED_FRAMESPEED;
+					if (this.frame < EXIT_CLOSED_STARTFRAME)
 					{
-						this.frame = 0;
+						this.frame = EXIT_CLOSED_STARTFRAME;
 						this.closedAnimReversed = false;
 					}
 				}
 				else
 				{
-					this.frame += 15;
+					this.frame += EXIT_CLOSED_FRAMESPEED;
 					if (this.frame > 299)
 					{
 						this.frame = 299;
@@ -67,13 +67,13 @@ namespace DALRIREN.GameState.Game.Entities
 				if (this.particleDelay >= 12)
 				{
 					this.particleDelay = 0;
-					this.world.particleSystem.AddParticle(this.world.particleSparkle, 1, (float)(this.x / 100), 40f, (float)(this.y / 100 - 32), 32f, 0f, 0f, -1f, 0.1f, 0f, 0f);
+					this.world.particleSystem.AddParticle(this.world.particleSparkle, 1, this.x / 100, 40f, this.y / 100 - 32, 32f, 0f, 0f, -1f, 0.1f, 0f, 0f);
 				}
-				this.frame += 20;
+				this.frame += EXIT_OPEN_FRAMESPEED;
 				// The open loop stays within 1500..1599, which is frame 15 alone.
 				if (this.frame >= 1600)
 				{
-					this.frame = 1500;
+					this.frame = EXIT_OPEN_ENDFRAME;
 				}
 			}
 			// Suppresses the open sound for the first 10 updates, so an exit opened at spawn stays
@@ -86,7 +86,7 @@ namespace DALRIREN.GameState.Game.Entities
 
 		public override void Draw()
 		{
-			C2DRenderer.DrawSprite(this.texture, (float)(this.x / 100 - 32), (float)(this.y / 100 - 128), this.frame / 100 + this.frameAdd, 64f, 128f, false);
+			C2DRenderer.DrawSprite(this.texture, this.x / 100 - 32, this.y / 100 - 128, this.frame / 100 + this.frameAdd, 64f, 128f, false);
 		}
 
 		public void setPosition(int newX, int newY)

@@ -248,20 +248,20 @@ internal class CEntityPushable : CEntity
 				}
 				// The angle runs from 0 to 25500 for one full turn and maps to radians through
 				// 6.28. It is negated so that moving right makes the sprite roll clockwise.
-				C2DRenderer.DrawSprite(texture, (float)(drawX / 100), (float)(drawY / 100 - 32), (frame + fuseFrameOffset) / 100, frameSize.X, frameSize.Y, (float)angle / 25500f * -6.28f);
+				C2DRenderer.DrawSprite(texture, drawX / 100, drawY / 100 - 32, (frame + fuseFrameOffset) / 100, frameSize.X, frameSize.Y, angle / 25500f * -6.28f);
 				continue;
 			}
 			case 6:
-				C2DRenderer.DrawSprite(texture, (float)(drawX / 100 - 64), (float)(drawY / 100 - 128), 0, frameSize.X, frameSize.Y, mirrored: false);
+				C2DRenderer.DrawSprite(texture, drawX / 100 - 64, drawY / 100 - 128, 0, frameSize.X, frameSize.Y, mirrored: false);
 				continue;
 			}
 			if (roller)
 			{
-				C2DRenderer.DrawSprite(texture, (float)(drawX / 100), (float)(drawY / 100 - 32), burning ? burningFrame : frame, frameSize.X, frameSize.Y, (float)angle / 25500f * -6.28f);
+				C2DRenderer.DrawSprite(texture, drawX / 100, drawY / 100 - 32, burning ? burningFrame : frame, frameSize.X, frameSize.Y, angle / 25500f * -6.28f);
 			}
 			else
 			{
-				C2DRenderer.DrawSprite(texture, (float)(drawX / 100 - 32), (float)(drawY / 100) - frameSize.Y, burning ? burningFrame : frame, frameSize.X, frameSize.Y, mirrored: false);
+				C2DRenderer.DrawSprite(texture, drawX / 100 - 32, drawY / 100 - frameSize.Y, burning ? burningFrame : frame, frameSize.X, frameSize.Y, mirrored: false);
 			}
 		}
 	}
@@ -559,7 +559,7 @@ internal class CEntityPushable : CEntity
 				y += COLLISION_STEP;
 				// The smoke puff appears only when the object lands at the exact terminal velocity
 				// of 1100.
-				if (yV == 1100)
+				if (yV == CRATE_TERMINAL_VELOCITY)
 				{
 					base.world.particleSystem.AddParticle(base.world.particleSmoke, 10, x / 100, width / 200, y / 100 - 2, 0f, 0f, 0.7f, -0.05f, 0.01f, 0f, 0f);
 				}
@@ -577,18 +577,18 @@ internal class CEntityPushable : CEntity
 					bool rightSupported = base.world.checkWidthCollision(x, y + 100, 1800, width / 2 - 1120, ECollisionType.eCollisionTypeFloor, this);
 					if (leftSupported && !rightSupported)
 					{
-						xV = 130;
+						xV = ROLLER_PUSH_V;
 					}
 					if (rightSupported && !leftSupported)
 					{
-						xV = -130;
+						xV = -ROLLER_PUSH_V;
 					}
 				}
 				standingOn = base.world.getFloorEntity(x, y, width / 2 - 220, 0, ECollisionType.eCollisionTypeFloor, this, standingOn);
 				if (standingOn != null)
 				{
 					standingOn.HoldMe();
-					if ((object)standingOn == (object)base.world.Player)
+					if (standingOn == base.world.Player)
 					{
 						playerDisableTimer = 0;
 					}
@@ -628,9 +628,9 @@ internal class CEntityPushable : CEntity
 				base.world.checkCollision(x + width / 2, y, ECollisionType.eCollisionTypeKill, this);
 			}
 			yV += CWorld.GRAVITY;
-			if (yV > 1100)
+			if (yV > CRATE_TERMINAL_VELOCITY)
 			{
-				yV = 1100;
+				yV = CRATE_TERMINAL_VELOCITY;
 			}
 		}
 		newXV = xV;
@@ -677,12 +677,12 @@ internal class CEntityPushable : CEntity
 					}
 					else
 					{
-						newXV = 130;
+						newXV = ROLLER_PUSH_V;
 					}
 				}
 				else
 				{
-					newXV = 100;
+					newXV = CRATE_PUSH_V;
 					beingPushed = true;
 				}
 			}
@@ -696,12 +696,12 @@ internal class CEntityPushable : CEntity
 					}
 					else
 					{
-						newXV = -130;
+						newXV = -ROLLER_PUSH_V;
 					}
 				}
 				else
 				{
-					newXV = -100;
+					newXV = -CRATE_PUSH_V;
 					beingPushed = true;
 				}
 			}
@@ -733,12 +733,12 @@ internal class CEntityPushable : CEntity
 						}
 						else
 						{
-							newXV = 130;
+							newXV = ROLLER_PUSH_V;
 						}
 					}
 					else
 					{
-						newXV = 100;
+						newXV = CRATE_PUSH_V;
 						beingPushed = true;
 					}
 				}
@@ -752,12 +752,12 @@ internal class CEntityPushable : CEntity
 						}
 						else
 						{
-							newXV = -130;
+							newXV = -ROLLER_PUSH_V;
 						}
 					}
 					else
 					{
-						newXV = -100;
+						newXV = -CRATE_PUSH_V;
 						beingPushed = true;
 					}
 				}

@@ -438,7 +438,7 @@ namespace DALRIREN.GameState.Game.Entities
 
                             // The gold robot stays in place until the player is in range in front
                             // of it.
-                            if (StartCharge())
+                            if (PlayerInChargeRange())
                             {
                                 state = ERobotoState.eRobotoStateChargePrepare;
                                 frame = ROBOTOGOLD_CHARGEPREPARE_STARTFRAME;
@@ -500,7 +500,7 @@ namespace DALRIREN.GameState.Game.Entities
                             }
 
                             //Stop if we hit a wall...
-                            if (stop && !StartCharge())
+                            if (stop && !PlayerInChargeRange())
                             {
                                 state = ERobotoState.eRobotoStateHoverTurn;
                                 direction = !direction;      
@@ -572,7 +572,7 @@ namespace DALRIREN.GameState.Game.Entities
         /// below, and more than 24 pixels ahead in the facing direction. Walls between the robot
         /// and the player are not checked.
         /// </summary>
-        private bool StartCharge()
+        private bool PlayerInChargeRange()
         {
             //Check that player is in sight, in our range and that we are facing them
             int playerX = world.GetPlayerX();

@@ -24,7 +24,7 @@ namespace DALRIREN.GameState.Game.Entities
         {
             // World units are divided by 100 into pixels, and the 64x64 sprite is drawn with its
             // bottom centre on the entity position.
-            DALRIREN.Core.C2DRenderer.DrawSprite(texture, (float)(x / 100) - 32, (float)(y / 100) - 64, (int)(frame / 100), 64, 64, false);
+            DALRIREN.Core.C2DRenderer.DrawSprite(texture, x / 100 - 32, y / 100 - 64, frame / 100, 64, 64, false);
         }
 
         public override void Update()
