@@ -57,11 +57,11 @@ namespace DALRIREN.GameState.Game.Entities
 			{
 				if (this.x < this.wrapWidthLeft)
 				{
-					result = this.x + this.world.MapWidth() * 32 * 100;
+					result = this.x + this.world.MapWidth() * CGameGameState.TILE_SIZE * 100;
 				}
-				else if (this.x > this.world.MapWidth() * 32 * 100 - this.wrapWidthRight)
+				else if (this.x > this.world.MapWidth() * CGameGameState.TILE_SIZE * 100 - this.wrapWidthRight)
 				{
-					result = this.x - this.world.MapWidth() * 32 * 100;
+					result = this.x - this.world.MapWidth() * CGameGameState.TILE_SIZE * 100;
 				}
 			}
 			return result;
@@ -74,11 +74,11 @@ namespace DALRIREN.GameState.Game.Entities
 			{
 				if (this.y < this.wrapWidthTop)
 				{
-					result = this.y + this.world.MapHeight() * 32 * 100;
+					result = this.y + this.world.MapHeight() * CGameGameState.TILE_SIZE * 100;
 				}
-				else if (this.y > this.world.MapHeight() * 32 * 100 - this.wrapWidthBottom)
+				else if (this.y > this.world.MapHeight() * CGameGameState.TILE_SIZE * 100 - this.wrapWidthBottom)
 				{
-					result = this.y - this.world.MapHeight() * 32 * 100;
+					result = this.y - this.world.MapHeight() * CGameGameState.TILE_SIZE * 100;
 				}
 			}
 			return result;
@@ -89,7 +89,7 @@ namespace DALRIREN.GameState.Game.Entities
 		/// </summary>
 		protected bool isWrapping()
 		{
-			return (this.world.hWraps() && (this.x < this.wrapWidthLeft || this.x > this.world.MapWidth() * 32 * 100 - this.wrapWidthRight)) || (this.world.vWraps() && (this.y < this.wrapWidthTop || this.y > this.world.MapHeight() * 32 * 100 - this.wrapWidthBottom));
+			return (this.world.hWraps() && (this.x < this.wrapWidthLeft || this.x > this.world.MapWidth() * CGameGameState.TILE_SIZE * 100 - this.wrapWidthRight)) || (this.world.vWraps() && (this.y < this.wrapWidthTop || this.y > this.world.MapHeight() * CGameGameState.TILE_SIZE * 100 - this.wrapWidthBottom));
 		}
 
 		public virtual void UpdateStandingOnMovement()

@@ -48,8 +48,8 @@ namespace DALRIREN.GameState.Game.Entities
 
             // Positions and sizes are fixed point with 100 units per pixel, so this is one 32
             // pixel tile.
-            width = 32 * 100;
-            height = 32 * 100;
+            width = CGameGameState.TILE_SIZE * 100;
+            height = CGameGameState.TILE_SIZE * 100;
 
             //**
             // Load Graphics
@@ -67,35 +67,35 @@ namespace DALRIREN.GameState.Game.Entities
             // bounds grow that way to keep the flame wrapped too.
             if (direction == 0)
             {
-                wrapWidthTop += (32 * 2) * 100;
+                wrapWidthTop += (CGameGameState.TILE_SIZE * 2) * 100;
                 flameOffsetX = 0;
-                flameOffsetY = -(32 * 2) * 100;
-                flameSizeX = 32 * 100;
-                flameSizeY = (32 * 2) * 100;
+                flameOffsetY = -(CGameGameState.TILE_SIZE * 2) * 100;
+                flameSizeX = CGameGameState.TILE_SIZE * 100;
+                flameSizeY = (CGameGameState.TILE_SIZE * 2) * 100;
             }
             if (direction == 1)
             {
-                wrapWidthBottom += (32 * 2) * 100;
+                wrapWidthBottom += (CGameGameState.TILE_SIZE * 2) * 100;
                 flameOffsetX = 0;
-                flameOffsetY = 32 * 100;
-                flameSizeX = 32 * 100;
-                flameSizeY = (32 * 2) * 100;
+                flameOffsetY = CGameGameState.TILE_SIZE * 100;
+                flameSizeX = CGameGameState.TILE_SIZE * 100;
+                flameSizeY = (CGameGameState.TILE_SIZE * 2) * 100;
             }
             if (direction == 2)
             {
-                wrapWidthRight += (32 * 2) * 100;
-                flameOffsetX = 32 * 100;
+                wrapWidthRight += (CGameGameState.TILE_SIZE * 2) * 100;
+                flameOffsetX = CGameGameState.TILE_SIZE * 100;
                 flameOffsetY = 0;
-                flameSizeX = (32 * 2) * 100;
-                flameSizeY = (32) * 100;
+                flameSizeX = (CGameGameState.TILE_SIZE * 2) * 100;
+                flameSizeY = CGameGameState.TILE_SIZE * 100;
             }
             if (direction == 3)
             {
-                wrapWidthLeft += (32 * 2) * 100;
-                flameOffsetX = -(32 * 2) * 100;
+                wrapWidthLeft += (CGameGameState.TILE_SIZE * 2) * 100;
+                flameOffsetX = -(CGameGameState.TILE_SIZE * 2) * 100;
                 flameOffsetY = 0;
-                flameSizeX = (32 * 2) * 100;
-                flameSizeY = (32) * 100;
+                flameSizeX = (CGameGameState.TILE_SIZE * 2) * 100;
+                flameSizeY = CGameGameState.TILE_SIZE * 100;
             }
 
             if (type == EType.Off)
@@ -196,7 +196,7 @@ namespace DALRIREN.GameState.Game.Entities
             {
                 // Kill points are sampled every quarter tile, starting 4 pixels in; the coarser 12
                 // pixel step cuts the number of checks.
-                int stepSize = 32 * 100 / 4;
+                int stepSize = CGameGameState.TILE_SIZE * 100 / 4;
                 if (world.optimiseMe)
                     stepSize = 1200;
 

@@ -559,7 +559,7 @@ namespace DALRIREN.GameState.Game.Entities
                 // half-width of either horizontal map edge, with the map width converted to these
                 // units by times 32 and times 100. It does not wrap.
                 if (world.checkCollision(bulletX, bulletY, ECollisionType.eCollisionTypeRoboto, this) || bulletX < ROBOTO_COLLISION_HALFWIDTH
-                    || bulletX > world.MapWidth() * 32 * 100 - ROBOTO_COLLISION_HALFWIDTH)
+                    || bulletX > world.MapWidth() * CGameGameState.TILE_SIZE * 100 - ROBOTO_COLLISION_HALFWIDTH)
                 {
                     bulletActive = false;
                     world.particleSystem.AddParticle(world.particleBulletDeath, 1, bulletX / 100, 0, bulletY / 100, 0, 0, 0, 0, 0, 0, 0);
