@@ -105,7 +105,7 @@ namespace DALRIREN.GameState.Game
 
 		CMenuSystem pauseMenu;
 		bool paused;
-		bool timer;
+		bool useTimer;
 
 		CDialogBox dialogBox;
 
@@ -170,7 +170,7 @@ namespace DALRIREN.GameState.Game
 					break;
 				case CRuntimeState.EGameMode.Jenny:
 					playerType = 1;
-					timer = true;
+					useTimer = true;
 					useLives = false;
 					if (CRuntimeState.ReplayMode)
 					{
@@ -428,9 +428,9 @@ namespace DALRIREN.GameState.Game
 			{
 				pauseMenu.PushLayer(false);
 				pauseMenu.AddOption(new CMenuItem(16, "Continue", 0));
-				pauseMenu.AddOption(new CMenuItem(4, "Options", (int)ParallaxMenus.Options));
-				pauseMenu.AddOption(new CMenuItem(110, "HowToPlay", (int)ParallaxMenus.Tutorial)); // How to play
-				pauseMenu.AddOption(new CMenuItem(17, "Exit", (int)ParallaxMenus.Exit));
+				pauseMenu.AddOption(new CMenuItem((int)CString.Main_Menu.OPTIONS, "Options", (int)ParallaxMenus.Options));
+				pauseMenu.AddOption(new CMenuItem((int)CString.Main_Menu.HOW_TO_PLAY, "HowToPlay", (int)ParallaxMenus.Tutorial)); // How to play
+				pauseMenu.AddOption(new CMenuItem((int)CString.Main_Menu.QUIT, "Exit", (int)ParallaxMenus.Exit));
 				pauseMenu.FinaliseLayer();
 				paused = true;
 
@@ -463,10 +463,10 @@ namespace DALRIREN.GameState.Game
 						break;
 					case "Options":
 						pauseMenu.PushLayer(true);
-						pauseMenu.AddOption(new CMenuItemVolume(8, 0, 6));
-						pauseMenu.AddOption(new CMenuItemVolume(9, 1, 7));
-						pauseMenu.AddOption(new CMenuItemVolume(151, 3, 13)); // Voice
-						pauseMenu.AddOption(new CMenuItemVolume(57, 2, 10)); // Vibration
+						pauseMenu.AddOption(new CMenuItemVolume((int)CString.Options_Menu.SOUND_VOLUME, 0, (int)CString.TT_Help_Menu.Sound_Volume));
+						pauseMenu.AddOption(new CMenuItemVolume((int)CString.Options_Menu.MUSIC_VOLUME, 1, (int)CString.TT_Help_Menu.Music_Volume));
+						pauseMenu.AddOption(new CMenuItemVolume((int)CString.Options_Menu.SPEECH_VOLUME, 3, (int)CString.TT_Help_Menu.Speech_Volume)); // Voice
+						pauseMenu.AddOption(new CMenuItemVolume((int)CString.Options_Menu.VIBRATION_STRENGTH, 2, (int)CString.TT_Help_Menu.Vibration_Strength)); // Vibration
 						pauseMenu.FinaliseLayer();
 						break;
 					case "HowToPlay":
@@ -523,7 +523,7 @@ namespace DALRIREN.GameState.Game
 
 
 			// Level select for Jenny only
-			if (timer)
+			if (useTimer)
 			{
 				// Next
 				if (CInput.Instance.PlayerState.next.hit && CRuntimeState.Level < CRuntimeState.Data.JennyMaxLevel)
@@ -631,7 +631,7 @@ namespace DALRIREN.GameState.Game
 			{
 				for (int y = 0; y < MapHeight(); y++)
 				{
-					C2DRenderer.DrawSprite(CGameGameState.instance.tilesets[mapData.tileset].background, x * 32, y * 32, mapData.tiles[x, y, 1], tilesize.X, tilesize.Y, backgroundColour1);
+					C2DRenderer.DrawSprite(CGameGameState.instance.tilesets[mapData.tileset].background, x * CGameGameState.TILE_SIZE, y * CGameGameState.TILE_SIZE, mapData.tiles[x, y, 1], tilesize.X, tilesize.Y, backgroundColour1);
 				}
 			}
 
@@ -660,7 +660,7 @@ namespace DALRIREN.GameState.Game
 			{
 				for (int y = 0; y < MapHeight(); y++)
 				{
-					C2DRenderer.DrawSprite(CGameGameState.instance.tilesets[mapData.tileset].foreground, x * 32, y * 32, mapData.tiles[x, y, 0], tilesize.X, tilesize.Y, false);
+					C2DRenderer.DrawSprite(CGameGameState.instance.tilesets[mapData.tileset].foreground, x * CGameGameState.TILE_SIZE, y * CGameGameState.TILE_SIZE, mapData.tiles[x, y, 0], tilesize.X, tilesize.Y, false);
 				}
 			}
 
@@ -749,8 +749,8 @@ namespace DALRIREN.GameState.Game
 			{
 				case EState.GameOverFadeOut:
 					transitionColour.R = (byte)(128.0f * fade);
-					transitionColour.G = (byte)(0.0f);
-					transitionColour.B = (byte)(0.0f);
+					transitionColour.G = 0;
+					transitionColour.B = 0;
 					transitionColour.A = 255;
 					return transitionColour;
 				case EState.GameCompleteFadeOut:
@@ -764,7 +764,7 @@ namespace DALRIREN.GameState.Game
 						transitionColour.R = 0;
 						transitionColour.G = 0;
 					}
-					transitionColour.B = (byte)(0.0f);
+					transitionColour.B = 0;
 					transitionColour.A = 255;
 					return transitionColour;
 			}
@@ -856,19 +856,19 @@ namespace DALRIREN.GameState.Game
 				}
 			}
 			
-			backgroundRectSize = new Vector2(MapWidth() * 32, MapHeight() * 32);
-			C2DRenderer.instance.SetRenderTargetSize(MapWidth() * 32, MapHeight() * 32);
+			backgroundRectSize = new Vector2(MapWidth() * CGameGameState.TILE_SIZE, MapHeight() * CGameGameState.TILE_SIZE);
+			C2DRenderer.instance.SetRenderTargetSize(MapWidth() * CGameGameState.TILE_SIZE, MapHeight() * CGameGameState.TILE_SIZE);
 
 			backgroundColour2 = new Color(mapData.background2[0], mapData.background2[1], mapData.background2[2], 255);
 			backgroundColour1 = new Color(mapData.background[0], mapData.background[1], mapData.background[2], 255);
 
-			hud.Width = MapWidth() * 32;
+			hud.Width = MapWidth() * CGameGameState.TILE_SIZE;
 			hud.HorizontalWrap = mapData.hWrap;
 			hud.VerticalWrap = mapData.vWrap;
 			hud.Level = CRuntimeState.Level + 1;
 
-			silhouette.ScreenWidth = MapWidth() * 32;
-			silhouette.ScreenHeight = MapHeight() * 32;
+			silhouette.ScreenWidth = MapWidth() * CGameGameState.TILE_SIZE;
+			silhouette.ScreenHeight = MapHeight() * CGameGameState.TILE_SIZE;
 
 			player = null;
 			exit = null;
@@ -916,7 +916,7 @@ namespace DALRIREN.GameState.Game
 							}
 							break;
 						case 6: // Snow
-							snow.Start(200, MapWidth() * 32, MapHeight() * 32, true);
+							snow.Start(200, MapWidth() * CGameGameState.TILE_SIZE, MapHeight() * CGameGameState.TILE_SIZE, true);
 							break;
 						case 7: // Jenny signpost
 							if (CRuntimeState.GameMode != CRuntimeState.EGameMode.Johnny)
@@ -1084,7 +1084,7 @@ namespace DALRIREN.GameState.Game
 			// This records lives and coffee at map start, so a later checkpoint or restart can
 			// restore the values from entry.
 			CRuntimeState.UpdateBestLivesAndCoffees(hud.Lives, hud.Coffee);
-			if (timer)
+			if (useTimer)
 			{
 				hud.InitTimer();
 				hud.BestTime = CRuntimeState.BestTime();
@@ -1160,12 +1160,12 @@ namespace DALRIREN.GameState.Game
 					case CRuntimeState.EGameMode.Johnny:
 						CRuntimeState.UpdateJohnnyMaxLevel();
 						CRuntimeState.ApplyBestLivesAndCoffees();
-						CRuntimeState.Unlock(0); // Ragnarok
+						CRuntimeState.Unlock(CRuntimeState.JennyTrainingUnlock); // Ragnarok
 						break;
 
 					case CRuntimeState.EGameMode.JennyTraining:
 						CRuntimeState.UpdateJennyTrainingMaxLevel();
-						CRuntimeState.Unlock(1); // Overkill
+						CRuntimeState.Unlock(CRuntimeState.JennyGameUnlock); // Overkill
 						break;
 
 					case CRuntimeState.EGameMode.Jenny:
@@ -1263,7 +1263,7 @@ namespace DALRIREN.GameState.Game
 			if (exit.inExit(x, y))
 			{
 				// The stats array is indexed directly, so only levels 0 to 99 are recorded.
-				if ((CRuntimeState.Level >= 0) && (CRuntimeState.Level < 100))
+				if ((CRuntimeState.Level >= 0) && (CRuntimeState.Level < CRuntimeState.NumLevels))
 				{
 					CRuntimeState.Data.Stats.LevelCompleted[CRuntimeState.Level] = true;
 				}
@@ -1286,8 +1286,8 @@ namespace DALRIREN.GameState.Game
 			// Positions are fixed-point with 100 units per pixel, so one 32-pixel tile spans 3200
 			// units. For example x = 5000 gives tileX 1, and (5000 / 1600) % 2 gives subX 1, the
 			// right half of that tile.
-			int tileX = x / (32 * 100);
-			int tileY = y / (32 * 100);
+			int tileX = x / (CGameGameState.TILE_SIZE * 100);
+			int tileY = y / (CGameGameState.TILE_SIZE * 100);
 			// Each tile is split into four 16-pixel quarters, and subX and subY pick the quarter
 			// whose collision value the tileset returns.
 			int subX = (x / (16 * 100)) % 2;
@@ -1346,9 +1346,9 @@ namespace DALRIREN.GameState.Game
 			// instead of being treated as a wall.
 			if (x < 0 && x > -1000000)
 				return true;
-			if (x >= MapWidth() * 32 * 100 && x < MapWidth() * 32 * 100 + 1000000)
+			if (x >= MapWidth() * CGameGameState.TILE_SIZE * 100 && x < MapWidth() * CGameGameState.TILE_SIZE * 100 + 1000000)
 				return true;
-			if (y >= MapHeight() * 32 * 100 && y < MapHeight() * 32 * 100 + 1000000)
+			if (y >= MapHeight() * CGameGameState.TILE_SIZE * 100 && y < MapHeight() * CGameGameState.TILE_SIZE * 100 + 1000000)
 				return true;
 			
 			// Negative Y is special
@@ -1412,7 +1412,7 @@ namespace DALRIREN.GameState.Game
 
 			// Unlike checkCollision, out-of-bounds and above-map points count as empty here and
 			// never as solid.
-			if (x < 0 || x >= MapWidth() * 32 * 100 || y >= MapHeight() * 32 * 100)
+			if (x < 0 || x >= MapWidth() * CGameGameState.TILE_SIZE * 100 || y >= MapHeight() * CGameGameState.TILE_SIZE * 100)
 			{
 				collided = false;
 				return null;
@@ -1554,17 +1554,17 @@ namespace DALRIREN.GameState.Game
 			return second;
 		}
 
-		public bool checkHeightCollision(int x, int y, int halfWidth)
+		public bool checkHeightCollision(int x, int y, int halfHeight)
 		{
-			return checkHeightCollision(x, y, halfWidth, 0, CEntity.ECollisionType.eCollisionTypeNormal, null);
+			return checkHeightCollision(x, y, halfHeight, 0, CEntity.ECollisionType.eCollisionTypeNormal, null);
 		}
-		public bool checkHeightCollision(int x, int y, int halfWidth, int offset)
+		public bool checkHeightCollision(int x, int y, int halfHeight, int offset)
 		{
-			return checkHeightCollision(x, y, halfWidth, offset, CEntity.ECollisionType.eCollisionTypeNormal, null);
+			return checkHeightCollision(x, y, halfHeight, offset, CEntity.ECollisionType.eCollisionTypeNormal, null);
 		}
-		public bool checkHeightCollision(int x, int y, int halfWidth, int offset, CEntity.ECollisionType collisionType)
+		public bool checkHeightCollision(int x, int y, int halfHeight, int offset, CEntity.ECollisionType collisionType)
 		{
-			return checkHeightCollision(x, y, halfWidth, offset, collisionType, null);
+			return checkHeightCollision(x, y, halfHeight, offset, collisionType, null);
 		}
 		public bool checkHeightCollision(int x, int y, int halfHeight, int offset, CEntity.ECollisionType collisionType, CEntity excludedEntity)
 		{
@@ -1622,9 +1622,9 @@ namespace DALRIREN.GameState.Game
 				// than %, which would keep negative values negative. A zero-width map would never
 				// leave the loop.
 				while (value < 0)
-					value += MapWidth() * 32 * 100;
-				while (value >= MapWidth() * 32 * 100)
-					value -= MapWidth() * 32 * 100;
+					value += MapWidth() * CGameGameState.TILE_SIZE * 100;
+				while (value >= MapWidth() * CGameGameState.TILE_SIZE * 100)
+					value -= MapWidth() * CGameGameState.TILE_SIZE * 100;
 			}
 			return value;
 		}
@@ -1634,9 +1634,9 @@ namespace DALRIREN.GameState.Game
 			if (mapData.vWrap)
 			{
 				while (value < 0)
-					value += MapHeight() * 32 * 100;
-				while (value >= MapHeight()* 32 * 100)
-					value -= MapHeight() * 32 * 100;
+					value += MapHeight() * CGameGameState.TILE_SIZE * 100;
+				while (value >= MapHeight()* CGameGameState.TILE_SIZE * 100)
+					value -= MapHeight() * CGameGameState.TILE_SIZE * 100;
 			}
 			return value;
 		}
@@ -1693,7 +1693,7 @@ namespace DALRIREN.GameState.Game
 			{
 				exit.open();
 			}
-			if (timer)
+			if (useTimer)
 			{
 				hud.ReduceTime(60 * enemyChain);
 				hud.AddTimeReduction(GetPlayerX() / 100, GetPlayerY() / 100 - 64, enemyChain);
@@ -1716,7 +1716,7 @@ namespace DALRIREN.GameState.Game
 			CRuntimeState.Data.Stats.Coffees += 1;
 
 			CAudio.Instance.PlaySound(m_SlurpSound);
-			if (timer)
+			if (useTimer)
 			{
 				// Each coffee takes 30 frames off the timer. The 100 passed next looks like a
 				// display code for the popup rather than a chain count.
