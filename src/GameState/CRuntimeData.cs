@@ -47,8 +47,8 @@ namespace DALRIREN.GameState
         /// Fixed at 100 entries. CopyFrom, Equals, Save and Load all loop exactly 100 times, so
         /// both sides must have arrays of at least that length.
         /// </summary>
-        public int[] LivesPerLevel = new int[100];
-        public bool[] LevelCompleted = new bool[100];
+        public int[] LivesPerLevel = new int[CRuntimeState.NumLevels];
+        public bool[] LevelCompleted = new bool[CRuntimeState.NumLevels];
 
         /// <summary>
         /// Copies values into this object's own arrays rather than sharing b's, so later changes to
@@ -91,7 +91,7 @@ namespace DALRIREN.GameState
             Crackers = b.Crackers;
             Puddings = b.Puddings;
 
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
+            for (int levelIndex = 0; levelIndex < CRuntimeState.NumLevels; levelIndex++)
             {
                 LivesPerLevel[levelIndex] = b.LivesPerLevel[levelIndex];
                 LevelCompleted[levelIndex] = b.LevelCompleted[levelIndex];
@@ -261,7 +261,7 @@ namespace DALRIREN.GameState
             }
 
 
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
+            for (int levelIndex = 0; levelIndex < CRuntimeState.NumLevels; levelIndex++)
             {
                 if (LivesPerLevel[levelIndex] != objStats.LivesPerLevel[levelIndex])
                 {
@@ -331,7 +331,7 @@ namespace DALRIREN.GameState
             writer.Write(Crackers);
             writer.Write(Puddings);
 
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
+            for (int levelIndex = 0; levelIndex < CRuntimeState.NumLevels; levelIndex++)
             {
                 writer.Write(LivesPerLevel[levelIndex]);
                 writer.Write(LevelCompleted[levelIndex]);
@@ -379,7 +379,7 @@ namespace DALRIREN.GameState
             Crackers = reader.ReadInt32();
             Puddings = reader.ReadInt32();
 
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
+            for (int levelIndex = 0; levelIndex < CRuntimeState.NumLevels; levelIndex++)
             {
                 LivesPerLevel[levelIndex] = reader.ReadInt32();
                 LevelCompleted[levelIndex] = reader.ReadBoolean();
@@ -397,17 +397,17 @@ namespace DALRIREN.GameState
         public int JennyTrainingMaxLevel;
         public int JennyMaxLevel;
 
-        public int[] BestLives = new int[100];
-        public int[] BestCoffees = new int[100];
-        public int[] BestTimes = new int[100];
+        public int[] BestLives = new int[CRuntimeState.NumLevels];
+        public int[] BestCoffees = new int[CRuntimeState.NumLevels];
+        public int[] BestTimes = new int[CRuntimeState.NumLevels];
 
-        public bool[] Unlocks = new bool[2];
-        public bool[] PendingUnlockMessages = new bool[2];
+        public bool[] Unlocks = new bool[CRuntimeState.NumUnlocks];
+        public bool[] PendingUnlockMessages = new bool[CRuntimeState.NumUnlocks];
 
         /// <summary>
         /// Each entry stays in 0..10 when changed through the volume menu item.
         /// </summary>
-        public int[] Volumes = new int[4];
+        public int[] Volumes = new int[CRuntimeState.NumVolumes];
 
         /// <summary>
         /// Starts at 100.
@@ -426,20 +426,20 @@ namespace DALRIREN.GameState
             JennyTrainingMaxLevel = b.JennyTrainingMaxLevel;
             JennyMaxLevel = b.JennyMaxLevel;
 
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
+            for (int levelIndex = 0; levelIndex < CRuntimeState.NumLevels; levelIndex++)
             {
                 BestLives[levelIndex] = b.BestLives[levelIndex];
                 BestCoffees[levelIndex] = b.BestCoffees[levelIndex];
                 BestTimes[levelIndex] = b.BestTimes[levelIndex];
             }
 
-            for (int unlockIndex = 0; unlockIndex < 2; unlockIndex++)
+            for (int unlockIndex = 0; unlockIndex < CRuntimeState.NumUnlocks; unlockIndex++)
             {
                 Unlocks[unlockIndex] = b.Unlocks[unlockIndex];
                 PendingUnlockMessages[unlockIndex] = b.PendingUnlockMessages[unlockIndex];
             }
 
-            for (int volumeIndex = 0; volumeIndex < 4; volumeIndex++)
+            for (int volumeIndex = 0; volumeIndex < CRuntimeState.NumVolumes; volumeIndex++)
             {
                 Volumes[volumeIndex] = b.Volumes[volumeIndex];
             }
@@ -477,7 +477,7 @@ namespace DALRIREN.GameState
             }
 
 
-            for (int levelIndex = 0; levelIndex < 100; levelIndex++)
+            for (int levelIndex = 0; levelIndex < CRuntimeState.NumLevels; levelIndex++)
             {
                 if (BestLives[levelIndex] != objData.BestLives[levelIndex])
                 {
@@ -496,7 +496,7 @@ namespace DALRIREN.GameState
             }
 
 
-            for (int unlockIndex = 0; unlockIndex < 2; unlockIndex++)
+            for (int unlockIndex = 0; unlockIndex < CRuntimeState.NumUnlocks; unlockIndex++)
             {
                 if (Unlocks[unlockIndex] != objData.Unlocks[unlockIndex])
                 {
@@ -510,7 +510,7 @@ namespace DALRIREN.GameState
             }
 
 
-            for (int volumeIndex = 0; volumeIndex < 4; volumeIndex++)
+            for (int volumeIndex = 0; volumeIndex < CRuntimeState.NumVolumes; volumeIndex++)
             {
                 if (Volumes[volumeIndex] != objData.Volumes[volumeIndex])
                 {

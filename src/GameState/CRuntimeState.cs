@@ -90,10 +90,10 @@ namespace DALRIREN.GameState
 			SetVolume( 1, 9 );
 			// Slot 2 is written directly rather than through SetVolume, so no audio channel is
 			// touched for it.
-			Data.Volumes[2] = SAVE_VERSION;
-			// Slot 3 goes through SetVolume, so the voice channel is set to SAVE_VERSION / 10.0f,
-			// e.g. 10 gives 1.0.
-			SetVolume( 3, SAVE_VERSION );
+			Data.Volumes[2] = 10;
+			// Slot 3 goes through SetVolume, so the voice channel is set to 10 / 10.0f, that is
+			// 1.0.
+			SetVolume( 3, 10 );
 
 			// prepare last played levels
 			JohnnyLastPlayedLevel = Data.JohnnyMaxLevel;

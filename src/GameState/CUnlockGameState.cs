@@ -35,7 +35,7 @@ namespace DALRIREN.GameState
             m_UnlockIndex = 0;
 
             //finding the correct dialog to play
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < CRuntimeState.NumUnlocks; i++)
             {
                 if (CRuntimeState.Data.PendingUnlockMessages[i] == true)
                 {
@@ -104,11 +104,11 @@ namespace DALRIREN.GameState
                         m_State = EState.Message2;
                         // Only indices 0 and 1 can come from Load, so exactly one of these Init
                         // calls runs.
-                        if (m_UnlockIndex == 0)
+                        if (m_UnlockIndex == CRuntimeState.JennyTrainingUnlock)
                         {
                             m_Dialog.Init(22, 0, Color.Red);
                         }
-                        if (m_UnlockIndex == 1)
+                        if (m_UnlockIndex == CRuntimeState.JennyGameUnlock)
                         {
                             m_Dialog.Init(23, 0, Color.Red);
                         }
