@@ -15,7 +15,7 @@ namespace DALRIREN.GameState.Game
     {
         public int[] background = new int[3];
         public int[] background2 = new int[3];
-        public int[, ,] tiles = new int[40, 40, 2];
+        public int[, ,] tiles = new int[CGameGameState.MAX_MAP_WIDTH, CGameGameState.MAX_MAP_HEIGHT, CGameGameState.MAP_LAYERS];
         public int[] entityID = new int[256];
         public int[] entityX = new int[256];
         public int[] entityY = new int[256];
@@ -99,9 +99,9 @@ namespace DALRIREN.GameState.Game
 
             // Every file stores the full 40 by 40 grid, whatever its bounds. The first index is
             // the column.
-            for (int i = 0; i < 40; i++)
+            for (int i = 0; i < CGameGameState.MAX_MAP_WIDTH; i++)
             {
-                for (int j = 0; j < 40; j++)
+                for (int j = 0; j < CGameGameState.MAX_MAP_HEIGHT; j++)
                 {
                     tiles[i, j, 0] = file.ReadInt32();
                     if (version >= 1)
@@ -139,10 +139,10 @@ namespace DALRIREN.GameState.Game
                 // (1280 px) map. Example: a stored y of 100 gives 1280 - 200 = 1080. Then the crop
                 // offset is removed, e.g. top 2 gives 1080 - 64 = 1016.
                 entityX[i] = file.ReadInt32() * 2;
-                entityY[i] = (40 * 32) - file.ReadInt32() * 2;
+                entityY[i] = (CGameGameState.MAX_MAP_HEIGHT * CGameGameState.TILE_SIZE) - file.ReadInt32() * 2;
 
-                entityX[i] -= left * 32;
-                entityY[i] -= top * 32;
+                entityX[i] -= left * CGameGameState.TILE_SIZE;
+                entityY[i] -= top * CGameGameState.TILE_SIZE;
             }
 
             file.Close();
@@ -160,7 +160,7 @@ namespace DALRIREN.GameState.Game
 
         public static CGameGameState instance;
 
-        public Vector2 TILE_SIZE_VECTOR = new Vector2(32.0f, 32.0f);
+        public Vector2 TILE_SIZE_VECTOR = new Vector2(TILE_SIZE, TILE_SIZE);
 
         public CTileset[] tilesets = new CTileset[NUM_TILESETS];
         private CWorld world;
@@ -205,13 +205,13 @@ namespace DALRIREN.GameState.Game
             graphics.GraphicsDevice.Clear(ClearOptions.Target, world.BackgroundClearColour(), 1.0f, 0);
 
             //determine how big the texture should be to fill the screen
-            float tempWidth = (float)world.MapWidth() * TILE_SIZE * (1.0f / ((float)CRuntimeState.Data.ScreenScale / 100.0f));
-            float tempHeight = (float)world.MapHeight() * TILE_SIZE * (1.0f / ((float)CRuntimeState.Data.ScreenScale / 100.0f));
+            float tempWidth = (float)world.MapWidth() * TILE_SIZE * (1.0f / (CRuntimeState.Data.ScreenScale / 100.0f));
+            float tempHeight = (float)world.MapHeight() * TILE_SIZE * (1.0f / (CRuntimeState.Data.ScreenScale / 100.0f));
 
             //figure out how much space needs to be around the world
             float tempMarginX = (tempWidth - (float)world.MapWidth() * TILE_SIZE) * 0.5f;
             // Screen shake moves the image only vertically.
-            float tempMarginY = (tempHeight - (float)world.MapHeight() * TILE_SIZE) * 0.5f + (float)world.screenShake.GetShake();
+            float tempMarginY = (tempHeight - (float)world.MapHeight() * TILE_SIZE) * 0.5f + world.screenShake.GetShake();
 
             // Blending is off because the render target is an opaque copy of the world.
             spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None,

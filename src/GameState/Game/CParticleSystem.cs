@@ -59,7 +59,7 @@ namespace DALRIREN.GameState.Game
 			this.delay.variance = this.delay.middle - minDelay;
 			// Fills free slots in index order; a count of 0 or less never reaches zero, so it
 			// fills every free slot.
-			for (int i = 0; i < 150; i++)
+			for (int i = 0; i < MAX_PARTICLES; i++)
 			{
 				if (!this.particles[i].active)
 				{
@@ -90,7 +90,7 @@ namespace DALRIREN.GameState.Game
 
 		public void KillParticles()
 		{
-			for (int i = 0; i < 150; i++)
+			for (int i = 0; i < MAX_PARTICLES; i++)
 			{
 				this.particles[i].active = false;
 			}
@@ -98,7 +98,7 @@ namespace DALRIREN.GameState.Game
 
 		public void Update()
 		{
-			for (int i = 0; i < 150; i++)
+			for (int i = 0; i < MAX_PARTICLES; i++)
 			{
 				if (this.particles[i].active)
 				{
@@ -145,7 +145,7 @@ namespace DALRIREN.GameState.Game
 			// particle.
 			for (int i = 2; i >= 0; i--)
 			{
-				for (int j = 0; j < 150; j++)
+				for (int j = 0; j < MAX_PARTICLES; j++)
 				{
 					if (this.particles[j].active && this.particles[j].delay <= 0f && this.styles[this.particles[j].style].layers > i)
 					{
@@ -163,10 +163,8 @@ namespace DALRIREN.GameState.Game
 			// With no resolver, no external DTDs or entities are fetched while parsing.
 			xmlDocument.XmlResolver = null;
 			xmlDocument.Load(filename);
-			System.Xml.XmlElement documentElement = xmlDocument.DocumentElement;
-			System.Xml.XmlNodeList elementsByTagName = documentElement.GetElementsByTagName("Style");
 			// Styles get indices in file order, and those indices are what AddParticle takes.
-			foreach (System.Xml.XmlNode xmlNode in elementsByTagName)
+			foreach (System.Xml.XmlNode xmlNode in xmlDocument.DocumentElement.GetElementsByTagName("Style"))
 			{
 				System.Xml.XmlElement xmlElement = (System.Xml.XmlElement)xmlNode;
 				CParticleSystem.SStyle newStyle = default(CParticleSystem.SStyle);
@@ -192,7 +190,7 @@ namespace DALRIREN.GameState.Game
 
 		private List<CParticleSystem.SStyle> styles = new List<CParticleSystem.SStyle>();
 
-		private CParticleSystem.SParticle[] particles = new CParticleSystem.SParticle[150];
+		private CParticleSystem.SParticle[] particles = new CParticleSystem.SParticle[MAX_PARTICLES];
 
 		private Random random = new Random();
 
