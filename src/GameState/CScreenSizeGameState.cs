@@ -38,24 +38,24 @@ namespace DALRIREN.GameState
 			int height = C2DRenderer.ScreenHeight;
 			// The logical canvas is always 720 high with the screen's aspect ratio, e.g. 1920x1080
 			// gives 1280x720.
-			width = (int)((float)width / (float)height * 720f);
+			width = (int)((float)width / height * 720f);
 			height = 720;
 			// Inset on each side for the chosen scale, e.g. 90 percent of 1280 gives (1280 - 1152)
 			// / 2 = 64.
-			int xOffset = (width - (int)((float)width * ((float)CRuntimeState.Data.ScreenScale / 100f))) / 2;
-			int yOffset = (height - (int)((float)height * ((float)CRuntimeState.Data.ScreenScale / 100f))) / 2;
+			int xOffset = (width - (int)(width * (CRuntimeState.Data.ScreenScale / 100f))) / 2;
+			int yOffset = (height - (int)(height * (CRuntimeState.Data.ScreenScale / 100f))) / 2;
 			C2DRenderer.SetSpriteBatch(this.spriteBatch);
 			this.graphics.GraphicsDevice.Clear(ClearOptions.Target, this.m_BackgroundColour, 1f, 0);
-			this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, this.mainGame.Get2DTransform((float)width, (float)height));
+			this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, this.mainGame.Get2DTransform(width, height));
 			this.m_Font.Draw(CLanguage.Instance.GetString(28), width / 2, height / 6, 0.5f, 0.5f, this.m_TextTimer);
 			this.m_Canvas.Draw(width / 2 - 350, height / 6 * 3 - 256, 1f, this.m_TextTimer);
 			this.m_Font.Draw(CRuntimeState.Data.ScreenScale.ToString() + "%", width / 2, height / 6 * 5, 0.5f, 0.5f, this.m_TextTimer);
 			// The four corner markers sit at the inset edges, so the player can see where the
 			// shrunk area ends.
-			C2DRenderer.DrawSprite(this.m_Texture, (float)xOffset, (float)yOffset);
-			C2DRenderer.DrawSprite(this.m_Texture, (float)(width - 64 - xOffset), (float)yOffset);
-			C2DRenderer.DrawSprite(this.m_Texture, (float)xOffset, (float)(height - 96 - yOffset));
-			C2DRenderer.DrawSprite(this.m_Texture, (float)(width - 64 - xOffset), (float)(height - 96 - yOffset));
+			C2DRenderer.DrawSprite(this.m_Texture, xOffset, yOffset);
+			C2DRenderer.DrawSprite(this.m_Texture, width - 64 - xOffset, yOffset);
+			C2DRenderer.DrawSprite(this.m_Texture, xOffset, height - 96 - yOffset);
+			C2DRenderer.DrawSprite(this.m_Texture, width - 64 - xOffset, height - 96 - yOffset);
 			float fade = this.m_Fade;
 			// Fade goes up to 1.2 before the switch, so it is clamped here to keep the alpha
 			// within a byte.
@@ -65,7 +65,7 @@ namespace DALRIREN.GameState
 			}
 			Color color = Color.Black;
 			color.A = (byte)(fade * 255f);
-			C2DRenderer.DrawRect(0f, 0f, (float)width, (float)height, color);
+			C2DRenderer.DrawRect(0f, 0f, width, height, color);
 			this.spriteBatch.End();
 		}
 

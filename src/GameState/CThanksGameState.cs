@@ -56,11 +56,9 @@ namespace DALRIREN.GameState
 
         public override CJPSCGame.EState Update( float elapsedTime )
         {
-            CInput input = CInput.Instance;
-
             // A press during the fade-in also starts the fade-out, from whatever level has been
             // reached.
-            if ( input.PlayerState.jump.hit )
+            if ( CInput.Instance.PlayerState.jump.hit )
             {
                 m_Fading = true;
             }

@@ -182,7 +182,7 @@ namespace DALRIREN.GameState
 
             // The replay list is only built once this unlock is set; if it turns on later,
             // MainMenu shows an overlay and builds it then.
-            if (CRuntimeState.Data.Unlocks[1])
+            if (CRuntimeState.Data.Unlocks[CRuntimeState.JennyGameUnlock])
             {
                 CRuntimeState.BuildReplayListFromFiles();
                 m_ReplaysFound = true;
@@ -381,7 +381,7 @@ namespace DALRIREN.GameState
                     // finished loading.
                     if (!m_ReplaysFound)
                     {
-                        if (CRuntimeState.Data.Unlocks[1])
+                        if (CRuntimeState.Data.Unlocks[CRuntimeState.JennyGameUnlock])
                         {
                             m_ReplaysFound = true;
                             m_ReplayCheckDisplay = 100;
@@ -560,7 +560,7 @@ namespace DALRIREN.GameState
         {
             // false marks the root layer; all sub-menus push with true.
             menuSystem.PushLayer(false);
-            if (CRuntimeState.Data.Unlocks[0])
+            if (CRuntimeState.Data.Unlocks[CRuntimeState.JennyTrainingUnlock])
             {
                 menuSystem.AddOption(new CMenuItem((int)CString.Main_Menu.JOHNNY, "Johnny", (int)CString.TT_Help_Menu.Johnny));
                 menuSystem.AddOption(new CMenuItem((int)CString.Main_Menu.JENNYTRAINING, "JennyTraining", (int)CString.TT_Help_Menu.Jenny));
@@ -569,7 +569,7 @@ namespace DALRIREN.GameState
             {
                 menuSystem.AddOption(new CMenuItem((int)CString.Main_Menu.JOHNNYGAME, "Johnny", (int)CString.TT_Help_Menu.Johnny));
             }
-            if (CRuntimeState.Data.Unlocks[1])
+            if (CRuntimeState.Data.Unlocks[CRuntimeState.JennyGameUnlock])
             {
                 menuSystem.AddOption(new CMenuItem((int)CString.Main_Menu.JENNYFULL, "Jenny", (int)CString.TT_Help_Menu.Versus));
             }
@@ -597,7 +597,7 @@ namespace DALRIREN.GameState
             menuSystem.AddOption(new CMenuItemVolume((int)CString.Options_Menu.VIBRATION_STRENGTH, 2, (int)CString.TT_Help_Menu.Vibration_Strength));
             menuSystem.AddOption(new CMenuItem((int)CString.Options_Menu.SCREEN_SIZE, "ScreenSize", (int)CString.TT_Help_Menu.ScreenSize));
             menuSystem.AddOption(new CMenuItem((int)CString.Options_Menu.SAVE, "Save", (int)CString.TT_Help_Menu.Save));
-            if (CRuntimeState.Data.Unlocks[0])
+            if (CRuntimeState.Data.Unlocks[CRuntimeState.JennyTrainingUnlock])
             {
                 menuSystem.AddOption(new CMenuItem((int)CString.Options_Menu.STATS, "Stats", (int)CString.TT_Help_Menu.Stats));
             }
@@ -630,7 +630,7 @@ namespace DALRIREN.GameState
         {
             menuSystem.PushLayer(true);
             int lastLevel;
-            int xPos, i, s, lastS;
+            int rowIndex, i, s, lastPlayedRow;
             string l;
             switch (game)
             {
@@ -662,13 +662,13 @@ namespace DALRIREN.GameState
                     menuSystem.SetLayerWidth(390);
                     break;
                 case 2: //Jenny
-                    xPos = -1;
-                    lastS = 0;
-                    // Jenny items are interleaved with labels, so xPos counts all items to map the
-                    // last played level onto a menu row.
+                    rowIndex = -1;
+                    lastPlayedRow = 0;
+                    // Jenny items are interleaved with labels, so rowIndex counts all items to map
+                    // the last played level onto a menu row.
                     for (i = 0; i <= CRuntimeState.Data.JennyMaxLevel; i++)
                     {
-                        xPos++;
+                        rowIndex++;
                         menuSystem.AddOption(new CMenuItemLevel(i + 1,
                                                                 -1,
                                                                 -1,
@@ -678,7 +678,7 @@ namespace DALRIREN.GameState
                 
                         if (i <= CRuntimeState.JennyLastPlayedLevel)
                         {
-                            lastS = xPos;
+                            lastPlayedRow = rowIndex;
                         }
 
                         // After every fifth level a label sums that section's completed best
@@ -695,30 +695,30 @@ namespace DALRIREN.GameState
                                     s += CRuntimeState.Data.BestTimes[i - j];
                                 }
                             }
-                            l = new string((char)((int)('A') + ((i + 1) / 5) - 1), 1);
-                            xPos++;
+                            l = new string((char)('A' + ((i + 1) / 5) - 1), 1);
+                            rowIndex++;
                             menuSystem.AddOption(new CMenuItemLabel(String.Format(CLanguage.Instance.GetString((int)CString.Level_Select_Menu.SECTION_COMPLETE_SUFFIX), l),
                                                                     DALRIREN.GameState.Game.CHUD.TimeFormat(s)));
                         }
 
                         // After level 100 a total for all 100 levels is added; this needs
                         // BestTimes to hold at least 100 entries.
-                        if (i == 99)
+                        if (i == CRuntimeState.NumLevels - 1)
                         {
                             int t = 0;
-                            for (int j = 0; j < 100; j++)
+                            for (int j = 0; j < CRuntimeState.NumLevels; j++)
                             {
                                 if (CRuntimeState.Data.BestTimes[j] != CRuntimeState.NotSet)
                                 {
                                     t += CRuntimeState.Data.BestTimes[j];
                                 }
                             }
-                            xPos++;
+                            rowIndex++;
                             menuSystem.AddOption(new CMenuItemLabel(CLanguage.Instance.GetString((int)CString.Level_Select_Menu.GAME_COMPLETE),
                                                                     DALRIREN.GameState.Game.CHUD.TimeFormat(t)));
                         }
                     }
-                    menuSystem.SetSelected(lastS);
+                    menuSystem.SetSelected(lastPlayedRow);
                     menuSystem.SetLayerWidth(800);
                     break;
             }

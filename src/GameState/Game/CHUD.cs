@@ -47,10 +47,10 @@ namespace DALRIREN.GameState.Game
         private bool horizontalWrap;
         private bool verticalWrap;
 
-        private float aY;
-        private float aYV;
-        private float bY;
-        private float bYV;
+        private float leftPanelY;
+        private float leftPanelYV;
+        private float rightPanelY;
+        private float rightPanelYV;
 
         private int m_LifeGetSound;
 
@@ -89,7 +89,7 @@ namespace DALRIREN.GameState.Game
             horizontalWrap = true;
             verticalWrap = false;
 
-            aY = aYV = bY = bYV = 0.0f;
+            leftPanelY = leftPanelYV = rightPanelY = rightPanelYV = 0.0f;
 
             mode = EMode.Normal;
 
@@ -260,24 +260,24 @@ namespace DALRIREN.GameState.Game
             // keeping 20% of its speed and stopping once that is under 0.5.
             if( playerX < 300 && playerY < 150 )
             {
-                aYV -= 1.0f;
+                leftPanelYV -= 1.0f;
             } else
             {
-                aYV += 0.6f;
+                leftPanelYV += 0.6f;
             }
-            aY += aYV;
-            if( aY < -120.0f )
+            leftPanelY += leftPanelYV;
+            if( leftPanelY < -120.0f )
             {
-                aY = -120.0f;
-                aYV = 0.0f;
+                leftPanelY = -120.0f;
+                leftPanelYV = 0.0f;
             }
-            if( aY > 0.0f )
+            if( leftPanelY > 0.0f )
             {
-                aY = 0.0f;
-                aYV = aYV * -0.2f;
-                if( aYV > -0.5f )
+                leftPanelY = 0.0f;
+                leftPanelYV = leftPanelYV * -0.2f;
+                if( leftPanelYV > -0.5f )
                 {
-                    aYV = 0.0f;
+                    leftPanelYV = 0.0f;
                 }
             }
 
@@ -285,25 +285,25 @@ namespace DALRIREN.GameState.Game
             // measured from the current width.
             if( playerX > width - 300 && playerY < 150 )
             {
-                bYV -= 1.0f;
+                rightPanelYV -= 1.0f;
             }
             else
             {
-                bYV += 0.6f;
+                rightPanelYV += 0.6f;
             }
-            bY += bYV;
-            if( bY < -120.0f )
+            rightPanelY += rightPanelYV;
+            if( rightPanelY < -120.0f )
             {
-                bY = -120.0f;
-                bYV = 0.0f;
+                rightPanelY = -120.0f;
+                rightPanelYV = 0.0f;
             }
-            if( bY > 0.0f )
+            if( rightPanelY > 0.0f )
             {
-                bY = 0.0f;
-                bYV = bYV * -0.2f;
-                if( bYV > -0.5f )
+                rightPanelY = 0.0f;
+                rightPanelYV = rightPanelYV * -0.2f;
+                if( rightPanelYV > -0.5f )
                 {
-                    bYV = 0.0f;
+                    rightPanelYV = 0.0f;
                 }
             }
         }
@@ -355,40 +355,40 @@ namespace DALRIREN.GameState.Game
             switch( mode )
             {
                 case EMode.Normal:
-                    C2DRenderer.DrawSprite( iconsTexture, 4, (float)(int)aY, 0, 128, 64, false );
-                    font.Draw( coffee.ToString( ), 78, 26 + (int)aY, 0.5f, 0.5f );
+                    C2DRenderer.DrawSprite( iconsTexture, 4, (int)leftPanelY, 0, 128, 64, false );
+                    font.Draw( coffee.ToString( ), 78, 26 + (int)leftPanelY, 0.5f, 0.5f );
 
-                    C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)aY, 1, 128, 64, false );
-                    font.Draw( lives.ToString( ), 64, 74 + (int)aY, 0.0f, 0.5f );
+                    C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)leftPanelY, 1, 128, 64, false );
+                    font.Draw( lives.ToString( ), 64, 74 + (int)leftPanelY, 0.0f, 0.5f );
                     break;
 
                 case EMode.Time:
-                    C2DRenderer.DrawSprite( iconsTexture, 4, (float)(int)aY, 2, 128, 64, false );
-                    font.Draw( TimeFormat( time ), 58, 16 + (int)aY );
+                    C2DRenderer.DrawSprite( iconsTexture, 4, (int)leftPanelY, 2, 128, 64, false );
+                    font.Draw( TimeFormat( time ), 58, 16 + (int)leftPanelY );
 
                     if( bestTime != CRuntimeState.NotSet )
                     {
-                        C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)aY, 3, 128, 64, false );
-                        font.Draw( TimeFormat( bestTime ), 58, 64 + (int)aY );
+                        C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)leftPanelY, 3, 128, 64, false );
+                        font.Draw( TimeFormat( bestTime ), 58, 64 + (int)leftPanelY );
                     }
                     break;
 
                 case EMode.TimeReplay:
-                    C2DRenderer.DrawSprite( iconsTexture, 4, (float)(int)aY, 4, 128, 64, false );
-                    font.Draw( TimeFormat( time ), 58, 16 + (int)aY );
+                    C2DRenderer.DrawSprite( iconsTexture, 4, (int)leftPanelY, 4, 128, 64, false );
+                    font.Draw( TimeFormat( time ), 58, 16 + (int)leftPanelY );
 
                     if( bestTime != CRuntimeState.NotSet )
                     {
-                        C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)aY, 3, 128, 64, false );
-                        font.Draw( TimeFormat( bestTime ), 58, 64 + (int)aY );
+                        C2DRenderer.DrawSprite( iconsTexture, 4, 48 + (int)leftPanelY, 3, 128, 64, false );
+                        font.Draw( TimeFormat( bestTime ), 58, 64 + (int)leftPanelY );
                     }
                     break;
             }
 
             // The level icon is placed to the left of the right-aligned number, so it moves as the
             // number of digits changes.
-            C2DRenderer.DrawSprite( levelTexture, width - 48 - font.Width( level.ToString() ), 12 + (int)bY, levelFrame / 100, 32, 32, false );
-            font.Draw( level.ToString( ), width - 16, 24 + (int)bY, 1.0f, 0.5f );
+            C2DRenderer.DrawSprite( levelTexture, width - 48 - font.Width( level.ToString() ), 12 + (int)rightPanelY, levelFrame / 100, 32, 32, false );
+            font.Draw( level.ToString( ), width - 16, 24 + (int)rightPanelY, 1.0f, 0.5f );
 
             if( livesGot > 0 )
             {
@@ -410,10 +410,10 @@ namespace DALRIREN.GameState.Game
         {
             if( time == CRuntimeState.NotSet ) return "";
 
-            int colourTime = Math.Abs( time );
+            int absTime = Math.Abs( time );
             // time is in 1/60 s frames. The format is minutes'seconds"hundredths; for example,
             // 3725 gives 01'02"08 (1 minute, 2 seconds, and 5 frames shown as 8 hundredths).
-            string timeStr = String.Format( "{0:00}'{1:00}\"{2:00}", ( colourTime / 3600 ), ( colourTime % 3600 / 60 ), (int)( colourTime % 60 / 60.0f * 100.0f ) );
+            string timeStr = String.Format( "{0:00}'{1:00}\"{2:00}", ( absTime / 3600 ), ( absTime % 3600 / 60 ), (int)( absTime % 60 / 60.0f * 100.0f ) );
             // Positive times get a leading space so they line up with negative ones.
             if( time < 0 ) timeStr = "-" + timeStr;
             else timeStr = " " + timeStr;
