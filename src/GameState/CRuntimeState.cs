@@ -37,7 +37,7 @@ namespace DALRIREN.GameState
 		public const int NumJennyTrainingLevels = 4;
 
 		public const int NumUnlocks = 2;
-		public const int NumVolumes = 4;		// sound, music, dsp?, voice?
+		public const int NumVolumes = 4;		// sound, music, vibration, voice
 
 		// save data
 		public static CRuntimeData Data = new CRuntimeData();
